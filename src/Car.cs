@@ -562,6 +562,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
             livery_canvas.gameObject.SetActive(true);
             livery_cam.gameObject.SetActive(true);
             vinyls_data = new vinyl_data[e];
+            int n = 0;
             for (int i = 0; i < 100; i++)
             {
                 if (ObscuredPrefs.GetString(gameObject.name + "VinylCategory" + i).Length > 0)
@@ -583,14 +584,14 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                     if (vinyl_category == "other") v_c = 4;
                     if (vinyl_category == "emojis") v_c = 5;
                     AddVinyl(vinyl, v_c, pos, rot, scale, color, mirror, false);
-                    vinyls_data[i] = new vinyl_data();
-                    vinyls_data[i].v_index = vinyl;
-                    vinyls_data[i].v_category = v_c;
-                    vinyls_data[i].v_pos = pos;
-                    vinyls_data[i].v_rot = rot;
-                    vinyls_data[i].v_scale = scale;
-                    vinyls_data[i].v_mirrored = mirror;
-                    vinyls_data[i].v_color = Data_Converter.Encode(color);
+                    vinyls_data[n] = new vinyl_data();
+                    vinyls_data[n].v_index = vinyl;
+                    vinyls_data[n].v_category = v_c;
+                    vinyls_data[n].v_pos = pos;
+                    vinyls_data[n].v_rot = rot;
+                    vinyls_data[n].v_scale = scale;
+                    vinyls_data[n].v_mirrored = mirror;
+                    vinyls_data[n++].v_color = Data_Converter.Encode(color);
                 }
             }
             carData.vinyls = vinyls_data;

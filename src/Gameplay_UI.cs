@@ -310,6 +310,7 @@ public class Gameplay_UI : MonoBehaviour
         reset_button.SetActive(gameLevelContorller!=null && !gameLevelContorller.LevelIsOnNow);
 
         levelManager = FindObjectOfType<LevelManager>();
+        TryStartTutorioal();
     }
 
     private void TryStartTutorioal()
@@ -952,7 +953,7 @@ public class Gameplay_UI : MonoBehaviour
         event_mini.transform.localRotation = Quaternion.identity;
         MapEventUI mapUI = event_mini.GetComponent<MapEventUI>();
         // The click handler keeps this event's position for the teleport dialog.
-        mapUI.Initialize(type, () => { SetUpTeleport(temp.transform.position); }, bossEvent, bossEvent ? EventStyle.Boss : EventStyle.Normal);
+        mapUI.Initialize(type, () => { SetUpTeleport(temp.transform.position); }, bossEvent, bossEvent ? EventStyle.BossEvent : EventStyle.Default);
         mapEnevtsUI.Add(mapUI);
         Vector2 pos_ = new Vector2(-temp.transform.position.x * minimap_scale, -temp.transform.position.z * minimap_scale);
         event_mini.GetComponent<RectTransform>().anchoredPosition = pos_;

@@ -34,7 +34,7 @@ public class Gun : MonoBehaviour {
 	}
 
 	void FixedUpdate () {
-		CarAIHandler ai =player.GetComponent<Car>().AI;
+		bool ai =player.GetComponent<Car>().AI;
 		if (shooting) {
 			roll_speed = 15;
 			if (timer < fire_dalay) {

@@ -63,7 +63,10 @@ namespace DailyReward
                 return;
             }
             // если пора следующую награду или награда не была взята, показываем панель
+            bool rewardSkipped = RewardWasTaken() && DailyRewardStateKeeper.RewardTimeHasSkipped();
             DailyRewardPanelToggle(DailyRewardStateKeeper.RewardTimeHasCome() || !RewardWasTaken());
+            if (rewardSkipped)
+                rewardSkippedPopup.SetActive(true);
         }
 
         /// <summary>
@@ -146,7 +149,7 @@ namespace DailyReward
 
             // This time mark starts the 24-hour countdown.
             DailyRewardStateKeeper.RememberCurrentTimeInTimeMark();
-            DailyRewardStateKeeper.State = DailyRewardState.ReceivedX2;
+            DailyRewardStateKeeper.State = DailyRewardState.Received;
             ApplyState();
         }
 
