@@ -66,7 +66,7 @@ namespace Example
             Material[] mats = new Material[materials.Length];
             for (int i = 0; i < mats.Length; i++)
                 mats[i] = Mat(materials[i]);
-            r.materials = mats;
+            r.sharedMaterials = mats;
             return r;
         }
 

@@ -463,6 +463,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
             if (!AI)
             {
                 SetSavedColors();
+                SetSavedNeonColor();
                 SetPower();
                 SetSpecs();
                 SetAllParts();

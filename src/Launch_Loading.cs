@@ -17,17 +17,17 @@ public class Launch_Loading : MonoBehaviour {
 	void Awake () {
 		Application.targetFrameRate = 60;
 
-		// Only the first loader creates the global manager, so reloading this scene does not
-		// duplicate it.
-		if(!FindObjectOfType<LevelManager>()){
-			DontDestroyOnLoad(Instantiate(global_manager, Vector3.zero, Quaternion.identity));
-		}
-
 		// Runs once per install: sets master volume to full, then marks it done so later user
 		// settings are kept.
 		if (ObscuredPrefs.GetInt ("NewVolume") != 1) {
 			ObscuredPrefs.SetFloat ("MasterVolume", 1);
 			ObscuredPrefs.SetInt ("NewVolume", 1);
+		}
+
+		// Only the first loader creates the global manager, so reloading this scene does not
+		// duplicate it.
+		if(!FindObjectOfType<LevelManager>()){
+			DontDestroyOnLoad(Instantiate(global_manager, Vector3.zero, Quaternion.identity));
 		}
 
 		controlManager = FindObjectOfType<ControlsManager> ();

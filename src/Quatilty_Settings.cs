@@ -35,7 +35,7 @@ public class Quatilty_Settings : MonoBehaviour
         quality_index = ObscuredPrefs.GetInt("QualitySettings");
         resolution = ObscuredPrefs.GetFloat("Resolution");
         antialias = ObscuredPrefs.GetInt("Antialias") == 1;
-        // MasterVolume is never given a default here, so on first run it reads 0.
+        // MasterVolume's first-run default is written by Launch_Loading before this is created.
         masterVolume = ObscuredPrefs.GetFloat("MasterVolume");
         
         SetSettings();

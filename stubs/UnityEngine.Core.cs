@@ -229,6 +229,13 @@ namespace UnityEngine
             }
             if (!awoken && go.Running)
             {
+                // The Start slot is taken on activation, before Awake, so a scene's scripts start
+                // before the objects their Awake creates.
+                if (enabledValue && !started && !startQueued)
+                {
+                    startQueued = true;
+                    EngineLoop.startQueue.Add(this);
+                }
                 awoken = true;
                 Messages.Call(this, "Awake");
                 if (destroyed || EngineLoop.suspend > 0)

@@ -161,7 +161,7 @@ namespace UnityEngine
             for (int i = 0; i < n; i++)
             {
                 Vector3 vw = PointVelocity(v, w, r[i]);
-                ws[i].Grounded(Vector3.Dot(vw, fwd[i]), Vector3.Dot(vw, side[i]), drive[i] + lonAcc[i] / dt, grip[i], lonMax[i] / dt);
+                ws[i].Grounded(Vector3.Dot(vw, fwd[i]), Vector3.Dot(vw, side[i]), drive[i] + lonAcc[i] / dt, grip[i]);
             }
         }
 
@@ -327,26 +327,19 @@ namespace UnityEngine
         }
 
         // Results of a step on the ground: lon/lat = speed at the wheel along its forward and side,
-        // force = longitudinal force the ground gave, grip = its friction limit, hold = brake limit.
-        internal void Grounded(float lon, float lat, float force, float grip, float hold)
+        // force = longitudinal force the ground gave, grip = its friction limit.
+        internal void Grounded(float lon, float lat, float force, float grip)
         {
             float demand = Mathf.Abs(motorTorque) / Radius;
-            float spin = 0;
-            if (grip > 0 && demand > grip && Mathf.Abs(motorTorque) > 0)
-            {
-                float excess = Mathf.Min((demand - grip) / grip, 1f);
-                m_ForwardSlip = Mathf.Sign(motorTorque) * (forwardFriction.extremumSlip + excess);
-                spin = Mathf.Sign(motorTorque) * excess * Mathf.Max(Mathf.Abs(lon), 3f);
-            }
+            if (grip > 0 && demand > grip)
+                m_ForwardSlip = Mathf.Sign(motorTorque) * (forwardFriction.extremumSlip + Mathf.Min((demand - grip) / grip, 1f));
             else if (Mathf.Abs(brakeTorque) / Radius > grip && Mathf.Abs(lon) > 0.5f)
-            {
                 m_ForwardSlip = -Mathf.Sign(lon);
-                spin = -lon;
-            }
             else
                 m_ForwardSlip = grip > 0 ? force / grip * forwardFriction.extremumSlip : 0;
             m_SidewaysSlip = Mathf.Abs(lon) + Mathf.Abs(lat) < 0.3f ? 0 : Mathf.Atan2(lat, Mathf.Abs(lon) + 0.5f);
-            SetRpm((lon + spin) / (2 * Mathf.PI * Radius) * 60f);
+            // The tyre surface runs ahead of the ground by the forward slip (behind it when braking).
+            SetRpm((lon + m_ForwardSlip * Mathf.Max(Mathf.Abs(lon), 1f)) / (2 * Mathf.PI * Radius) * 60f);
         }
 
         internal void Airborne()
@@ -508,8 +501,10 @@ namespace UnityEngine
             foreach (Collider c in colliders)
                 if (owners[c] == null && !c.isTrigger && Mathf.Abs(c.bounds.max.y) < 0.05f)
                     floors.Add((c, c.bounds));
+            var wheelsOf = wheels.ToLookup(w => w.attachedRigidbody);
+            var collidersOf = colliders.ToLookup(c => owners[c]);
             foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
-                rb.Simulate(dt, wheels.Where(w => w.attachedRigidbody == rb).ToList(), colliders.Where(c => owners[c] == rb).ToList());
+                rb.Simulate(dt, wheelsOf[rb].ToList(), collidersOf[rb].ToList());
             Contacts(colliders, owners);
         }
 

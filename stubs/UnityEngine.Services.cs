@@ -228,11 +228,21 @@ namespace UnityEngine
                         continue;
                     }
                     JsonPropertyInfo p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    p.Get = o => f.GetValue(o);
+                    p.Get = o => f.GetValue(o) ?? Empty(f.FieldType);
                     p.Set = (o, v) => f.SetValue(o, v);
                     info.Properties.Add(p);
                 }
             }
+        }
+
+        // As the engine does, a missing array, list or [Serializable] object is written empty.
+        static object Empty(Type type)
+        {
+            if (type.IsArray)
+                return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) || type.IsDefined(typeof(SerializableAttribute)) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
+                return Activator.CreateInstance(type);
+            return null;
         }
 
         public static string ToJson(object obj, bool prettyPrint = false) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : options);
