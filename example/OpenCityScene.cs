@@ -467,8 +467,8 @@ namespace Example
             Path path = B.Add<Path>("Loop", paths.transform);
             Vector3[] corners =
             {
-                new Vector3(-250, 0, -250), new Vector3(-250, 0, 0), new Vector3(-250, 0, 250), new Vector3(0, 0, 250),
-                new Vector3(250, 0, 250), new Vector3(250, 0, 0), new Vector3(250, 0, -250), new Vector3(0, 0, -250)
+                new Vector3(-120, 0, -120), new Vector3(-120, 0, 0), new Vector3(-120, 0, 120), new Vector3(0, 0, 120),
+                new Vector3(120, 0, 120), new Vector3(120, 0, 0), new Vector3(120, 0, -120), new Vector3(0, 0, -120)
             };
             PathPoint[] points = new PathPoint[corners.Length];
             for (int i = 0; i < corners.Length; i++)
@@ -505,15 +505,15 @@ namespace Example
             RandomPooledObject entry = new RandomPooledObject();
             B.Set(entry, "probability", 1f);
             B.Set(entry, "prefab", Prefabs.TrafficCar.GetComponent<TrafficCar>());
-            B.Set(pool, "amount", 6);
+            B.Set(pool, "amount", 8);
             B.Set(pool, "pooledObjects", new List<RandomPooledObject> { entry });
-            B.Set(pool, "willGrow", false);
+            B.Set(pool, "willGrow", true);
 
             TrafficController traffic = B.Add<TrafficController>("TrafficController", r);
             B.Set(traffic, "playerCamera", camera);
             B.Set(traffic, "pathSystemEvents", Assets.PathSystemEvents);
             B.Set(traffic, "trafficCarsPool", pool);
-            B.Set(traffic, "maxCarsCountInMap", 6);
+            B.Set(traffic, "maxCarsCountInMap", 10);
             B.Set(traffic, "allowSpawnRadius", 40f);
             B.Set(traffic, "trafficPaths", paths);
 

@@ -238,7 +238,14 @@ namespace Example
             car.Factory_Color = new Color(0.8f, 0.8f, 0.8f);
             car.Max_NOS_Amount = 3;
             car.customize_parts = parts;
-            car.keys = new Car.Keys();
+            // The bindings the Inspector holds until ControlsManager hands over the saved ones.
+            car.keys = new Car.Keys
+            {
+                Gas1_Key = KeyCode.UpArrow, Brake1_Key = KeyCode.DownArrow, Handbrake1_Key = KeyCode.Space,
+                Right1_Key = KeyCode.RightArrow, Left1_Key = KeyCode.LeftArrow, Shift_Up_Key = KeyCode.A,
+                Shift_Down_Key = KeyCode.Z, Change_Gearbox_Key = KeyCode.G, Change_View_Key = KeyCode.C,
+                Open_Map_Key = KeyCode.M, Nitrous_Key = KeyCode.X
+            };
             car.photonView = view;
             car.Model = model;
             car.shadow = t.Find("shadow").gameObject;

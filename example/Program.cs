@@ -76,6 +76,16 @@ namespace Example
                     Find<InputField>(words[1]).text = words.Length > 2 ? words[2] : "";
                     EngineLoop.Frame();
                     break;
+                case "touch":
+                    Touches(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(Number).ToArray());
+                    EngineLoop.Frame();
+                    break;
+                case "background":
+                    EngineLoop.Pause(true);
+                    break;
+                case "foreground":
+                    EngineLoop.Pause(false);
+                    break;
                 case "show":
                     return Show();
                 case "load":
@@ -109,6 +119,20 @@ namespace Example
             if (found == null)
                 throw new ArgumentException("no active " + typeof(T).Name + " named " + name);
             return found;
+        }
+
+        /// <summary>Fingers on the screen at x y pairs; a finger that was down before has moved.</summary>
+        static void Touches(float[] xy)
+        {
+            Touch[] before = Input.touches;
+            Touch[] now = new Touch[xy.Length / 2];
+            for (int i = 0; i < now.Length; i++)
+            {
+                now[i].position = new Vector2(xy[2 * i], xy[2 * i + 1]);
+                now[i].phase = i < before.Length ? TouchPhase.Moved : TouchPhase.Began;
+                now[i].deltaPosition = i < before.Length ? now[i].position - before[i].position : Vector2.zero;
+            }
+            Input.SetTouches(now);
         }
 
         static float Number(string word)

@@ -1495,7 +1495,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                 {
                     if (!AI)
                     {
-                        PC_Control();
+                        if (Application.isMobilePlatform)
+                            Mobile_Control();
+                        else
+                            PC_Control();
                         if (drift_mode_active)
                         {
                             if (RR.GetGroundHit(out hitR) && RL.GetGroundHit(out hitL))

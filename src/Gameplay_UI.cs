@@ -719,7 +719,8 @@ public class Gameplay_UI : MonoBehaviour
             {
                 gps_arrow.gameObject.SetActive(true);
             }
-            gps_arrow.LookAt(gps_target, Vector3.up);
+            if (gps_target != null)
+                gps_arrow.LookAt(gps_target, Vector3.up);
             gps_arrow.localEulerAngles = new Vector3(10, gps_arrow.localEulerAngles.y, 0);
         }
         else if (gps_target != null)
@@ -1248,6 +1249,7 @@ public class Gameplay_UI : MonoBehaviour
                         levelManager.AddExp(levelManager.max_exp / 7);
                     }
                     bossSystem.PlayerWonTheRace();
+                    ShowDoubleRewardWindow(current_event.reward);
                 }
                 else
                 {
@@ -1262,6 +1264,7 @@ public class Gameplay_UI : MonoBehaviour
 
                     ObscuredPrefs.SetInt("Bank", ObscuredPrefs.GetInt("Bank") + lose_reward);
                     ObscuredPrefs.SetInt("TotalReward", 0);
+                    ShowDoubleRewardWindow(lose_reward);
                 }
 
                 finishPlayerListController.FillList(current_race.cars, place - 1);

@@ -14,6 +14,8 @@ namespace UnityEngine
     {
         OSXEditor = 0,
         WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
         LinuxPlayer = 13
     }
 
@@ -21,7 +23,9 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; } = -1;
 
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // The setting GAME_PLATFORM names the platform the host plays (Android or IPhonePlayer for a phone).
+        public static RuntimePlatform platform => Enum.TryParse(Environment.GetEnvironmentVariable("GAME_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static int loadedLevel => EngineLoop.loadedLevel;
         public static string loadedLevelName => EngineLoop.loadedLevelName;
         public static void LoadLevel(string name) => EngineLoop.RequestLoad(EngineLoop.SceneIndex(name), name);
