@@ -171,10 +171,10 @@ public class FuelSystem : MonoBehaviour
 
         // A negative difference means the clock moved back; the mark is reset then so refills
         // resume from now.
-        if (timeDiff > INTERVAL_IN_MINUTES || (timeDiff < 0 && FuelCount < 10))
+        if (timeDiff >= INTERVAL_IN_MINUTES || (timeDiff < 0 && FuelCount < 10))
         {
             // Whole intervals only; 47 minutes at 15 adds 3 units, capped at MAX_FREE_FUEL_VALUE.
-            int newFuelValue = FuelCount + (int)(timeDiff / INTERVAL_IN_MINUTES);
+            int newFuelValue = FuelCount + (int)(Math.Max(timeDiff, 0) / INTERVAL_IN_MINUTES);
             if (newFuelValue > MAX_FREE_FUEL_VALUE)
             {
                 newFuelValue = MAX_FREE_FUEL_VALUE;

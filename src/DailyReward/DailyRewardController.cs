@@ -194,7 +194,7 @@ namespace DailyReward
         {
             rewardSkippedPopup.SetActive(false);
             DailyRewardStateKeeper.RememberCurrentTimeInTimeMark();
-            DailyRewardStateKeeper.CurrentDay = 0;
+            DailyRewardStateKeeper.ChangeDay(0);
             Initialize();
         }
 
