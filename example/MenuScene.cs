@@ -7,6 +7,7 @@ using LootboxMechanic;
 using SingleplayerSubmenu;
 using UI;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UnityTemplateProjects.LootboxMechanic;
 using UnityTemplateProjects.LootboxMechanic.Data;
@@ -64,8 +65,12 @@ namespace Example
             B.Button("GoSingle", c, menu.GoSingle);
             B.Button("GoIAP", c, menu.GoIAP);
             menu.iap_panel = Panel("IAPPanel", c, false);
-            // The store service's purchase callback would add the bought coins; no store is called here.
-            B.Button("AddCash", menu.iap_panel.transform, () => menu.AddCashToBank(10000));
+            // Bought coins reach the bank only when the store answers paid, which its stand-in never does.
+            B.Button("AddCash", menu.iap_panel.transform, () =>
+            {
+                if (Store.Purchase("coins_10000"))
+                    menu.AddCashToBank(10000);
+            });
             B.Button("CloseIAP", menu.iap_panel.transform, () => menu.iap_panel.SetActive(false));
             B.Button("OpenMisteryBoxPanel", c, () => menu.BuyMisteryBoxPanelToggle(true));
             menu.mistery_box_panel = Panel("MisteryBoxPanel", c, false);
@@ -361,12 +366,14 @@ namespace Example
             B.Set(box, "prizeNameTextInShowPrizePanel", B.Text("WonPrizeName", shown.transform));
             B.Button("ApplyPrizeAndContinue", shown.transform, box.ApplyPrizeAndContinue);
 
-            // Nothing in src calls SetBox: a box bought in the store would come from the store
-            // service's purchase callback, which is not called here. This entry does what that
-            // callback would: the Big box (a copy of its prizes, as attempts remove won prizes) with
-            // three attempts, then the first attempt.
+            // Nothing in src calls SetBox: a box comes from a store purchase, and the store's
+            // stand-in answers unpaid. When paid, this does what the purchase callback would: the
+            // Big box (a copy of its prizes, as attempts remove won prizes) with three attempts,
+            // then the first attempt.
             B.Button("OpenBox", menu.mistery_box_panel.transform, () =>
             {
+                if (!Store.Purchase("big_box"))
+                    return;
                 box.SetBox(new Box(BoxType.Big, new List<Prize>(menu.GetPrizes(BoxType.Big)), 3));
                 box.StartNewAttempt();
             });

@@ -20,6 +20,7 @@ namespace Tests
         protected GameTest()
         {
             EngineLoop.RealTimePacing = false;
+            UnityEngine.Purchasing.Store.paid = false;
             EngineLoop.Reset();
             PlayerPrefs.FilePath = prefsFile;
             Scenes.Register();

@@ -97,6 +97,9 @@ namespace Tests
         {
             Load("menu");
             Type("click OpenMisteryBoxPanel", "click OpenBox");
+            Assert.False(Shown("MisteryBox"));
+            UnityEngine.Purchasing.Store.paid = true;
+            Type("click OpenBox");
             Assert.Contains("Big case", Text("CaseSize"));
             for (int attempt = 0; attempt < 3; attempt++)
             {

@@ -53,7 +53,11 @@ namespace Tests
             Assert.Equal("0 C", Text("Bank"));
             Assert.Equal("Hatchback", ObscuredPrefs.GetString("CAR_0"));
             Assert.Equal("CAR_0", Find<Car>().name);
+            // The store answers unpaid, so the coins come only once the test itself pays.
             Type("click GoIAP", "click AddCash");
+            Assert.Equal("0 C", Text("Bank"));
+            UnityEngine.Purchasing.Store.paid = true;
+            Type("click AddCash");
             Assert.Equal("10,000 C", Text("Bank"));
             Assert.Equal(10000, ObscuredPrefs.GetInt("Bank"));
             Type("click OpenMisteryBoxPanel");
