@@ -1231,6 +1231,7 @@ public class Gameplay_UI : MonoBehaviour
                 try_again_button_pause.SetActive(false);
                 if (place == 1)
                 {
+                    race_losed = false;
                     race_title.text = "YOU WIN";
                     try_again_button.SetActive(false);
                     ok_button.transform.Find("Text").GetComponent<Text>().text = "CONTINUE";

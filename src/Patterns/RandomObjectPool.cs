@@ -83,7 +83,10 @@ namespace Patterns
             }
 
             if (willGrow)
-                return InstPooledObject();
+            {
+                InstPooledObject();
+                return GetPooledObject();
+            }
             return null;
         }
         public bool ReturnToPool(T po)
