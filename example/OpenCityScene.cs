@@ -383,7 +383,7 @@ namespace Example
             for (int i = 0; i < 2; i++)
             {
                 GameObject prop = B.Obj("Lamp" + i, props.transform, typeof(MeshFilter), typeof(MeshRenderer));
-                prop.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+                prop.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0, 4, 0) } };
                 prop.transform.position = new Vector3(-12 + 24 * i, 0, 30);
             }
             props.AddComponent<Mesh_Combine>();

@@ -62,19 +62,19 @@ namespace Example
                     Input.SetMousePosition(new Vector3(Number(words[1]), Number(words[2]), 0));
                     break;
                 case "axis":
-                    Input.SetAxis(words[1], Number(words[2]));
+                    Input.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), Number(rest.Substring(rest.LastIndexOf(' ') + 1)));
                     break;
                 case "click":
-                    Find<Button>(rest).onClick.Invoke();
-                    EngineLoop.Frame();
+                    Button button = Find<Button>(rest);
+                    EngineLoop.Frame(button.onClick.Invoke);
                     break;
                 case "slide":
-                    Find<Slider>(words[1]).value = Number(words[2]);
-                    EngineLoop.Frame();
+                    Slider slider = Find<Slider>(words[1]);
+                    EngineLoop.Frame(() => slider.value = Number(words[2]));
                     break;
                 case "type":
-                    Find<InputField>(words[1]).text = words.Length > 2 ? words[2] : "";
-                    EngineLoop.Frame();
+                    InputField field = Find<InputField>(words[1]);
+                    EngineLoop.Frame(() => field.text = words.Length > 2 ? words[2] : "");
                     break;
                 case "touch":
                     Touches(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(Number).ToArray());

@@ -84,7 +84,11 @@ namespace UnityEngine
             }
         }
 
-        public static void Frame()
+        public static void Frame() => Frame(null);
+
+        // One frame in which the host's UI input (a click, a slider, typed text) is delivered in the
+        // Update phase, as the engine's event system does, so a Destroy it causes waits for the frame's end.
+        public static void Frame(Action uiInput)
         {
             if (inFrame)
             {
@@ -109,6 +113,17 @@ namespace UnityEngine
                     }
                     RunStarts();
                     CallAll("Update");
+                    if (uiInput != null)
+                    {
+                        try
+                        {
+                            uiInput();
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
+                    }
                     ResumeCoroutines(false);
                     context.Pump();
                     CallAll("LateUpdate");

@@ -21,6 +21,8 @@ namespace Tests
         {
             EngineLoop.RealTimePacing = false;
             UnityEngine.Purchasing.Store.paid = false;
+            Assets.Levels.LevelIsOnNow = false;
+            Assets.Levels.PlayerWonCurrentLevel = false;
             EngineLoop.Reset();
             PlayerPrefs.FilePath = prefsFile;
             Scenes.Register();
