@@ -46,12 +46,12 @@ namespace Example
                 carList.cars_icons[i] = B.Sprite(carList.cars[i]);
 
             Vinyls vinyls = B.Add<Vinyls>("Vinyls", r);
-            vinyls.shapes = Sprites("shape", 2);
-            vinyls.numbers = Sprites("number", 2);
-            vinyls.logos = Sprites("logo", 3);
-            vinyls.patterns = Sprites("pattern", 2);
-            vinyls.other = Sprites("other", 2);
-            vinyls.emojis = Sprites("emoji", 2);
+            vinyls.shapes = B.Sprites("shape", 2);
+            vinyls.numbers = B.Sprites("number", 2);
+            vinyls.logos = B.Sprites("logo", 3);
+            vinyls.patterns = B.Sprites("pattern", 2);
+            vinyls.other = B.Sprites("other", 2);
+            vinyls.emojis = B.Sprites("emoji", 2);
 
             Transform c = B.Obj("Canvas", r, typeof(Canvas), typeof(CanvasScaler)).transform;
             Menu menu = c.gameObject.AddComponent<Menu>();
@@ -64,7 +64,7 @@ namespace Example
             // J6: play, shop (with the store's coin purchase), mystery-box list, car market.
             B.Button("GoSingle", c, menu.GoSingle);
             B.Button("GoIAP", c, menu.GoIAP);
-            menu.iap_panel = Panel("IAPPanel", c, false);
+            menu.iap_panel = B.Panel("IAPPanel", c, false);
             // Bought coins reach the bank only when the store answers paid, which its stand-in never does.
             B.Button("AddCash", menu.iap_panel.transform, () =>
             {
@@ -73,14 +73,14 @@ namespace Example
             });
             B.Button("CloseIAP", menu.iap_panel.transform, () => menu.iap_panel.SetActive(false));
             B.Button("OpenMisteryBoxPanel", c, () => menu.BuyMisteryBoxPanelToggle(true));
-            menu.mistery_box_panel = Panel("MisteryBoxPanel", c, false);
+            menu.mistery_box_panel = B.Panel("MisteryBoxPanel", c, false);
             B.Button("CloseMisteryBoxPanel", menu.mistery_box_panel.transform, () => menu.BuyMisteryBoxPanelToggle(false));
             for (int i = 0; i < Prefabs.CarNames.Length; i++)
             {
                 int id = i;
                 B.Button("GoNewCars" + i, c, () => menu.GoNewCars(id));
             }
-            menu.new_cars_panel = Panel("NewCarsPanel", c, false);
+            menu.new_cars_panel = B.Panel("NewCarsPanel", c, false);
             menu.new_car_name = B.Text("NewCarName", menu.new_cars_panel.transform);
             menu.new_car_price = B.Text("NewCarPrice", menu.new_cars_panel.transform);
             B.Button("CloseNewCars", menu.new_cars_panel.transform, () => menu.new_cars_panel.SetActive(false));
@@ -109,7 +109,7 @@ namespace Example
             FuelSystem fuel = B.Add<FuelSystem>("Fuel", c);
             Transform f = fuel.transform;
             B.Set(fuel, "fuelCountText", B.Text("FuelCount", f));
-            GameObject popup = Panel("LowFuelPopup", f, false);
+            GameObject popup = B.Panel("LowFuelPopup", f, false);
             B.Set(fuel, "lowFuelPopup", popup);
             B.Set(fuel, "popupHeaderText", B.Text("FuelPopupHeader", popup.transform));
             B.Set(fuel, "timeToUpdateFuelText", B.Text("TimeToUpdateFuel", popup.transform));
@@ -128,7 +128,7 @@ namespace Example
             GameObject entry = B.Obj("DailyRewardEntry", d, typeof(DailyRewardUnlockedChecker));
             B.Button("OpenDailyReward", entry.transform, () => daily.DailyRewardPanelToggle(true));
 
-            GameObject panel = Panel("DailyRewardPanel", d, false);
+            GameObject panel = B.Panel("DailyRewardPanel", d, false);
             Transform p = panel.transform;
             B.Set(daily, "dailyRewardPanel", panel);
             B.Set(daily, "dayText", B.Text("DailyRewardDay", p));
@@ -136,7 +136,7 @@ namespace Example
             B.Set(daily, "buttonGetReward", B.Button("GetReward", p, daily.GetReward).gameObject);
             B.Set(daily, "buttonGetRewardX2", B.Button("GetRewardX2", p, daily.GetRewardX2).gameObject);
             B.Button("CloseDailyReward", p, () => daily.DailyRewardPanelToggle(false));
-            GameObject skipped = Panel("RewardSkippedPopup", p, false);
+            GameObject skipped = B.Panel("RewardSkippedPopup", p, false);
             B.Set(daily, "rewardSkippedPopup", skipped);
             B.Button("ContinueFromCurrentDay", skipped.transform, daily.ContinueFromCurrentDay);
             B.Button("ResetProgress", skipped.transform, daily.ResetProgress);
@@ -209,7 +209,7 @@ namespace Example
             B.Set(sales, "discountInEndOfPeriod", false);
 
             CarSalePopupController popupController = B.Add<CarSalePopupController>("CarSalePopupController", c);
-            GameObject popup = Panel("CarSalePopup", popupController.transform, false);
+            GameObject popup = B.Panel("CarSalePopup", popupController.transform, false);
             B.Set(popupController, "salesPopup", popup);
             B.Set(popupController, "salesText", B.Text("SalesText", popup.transform));
             B.Set(popupController, "saleSystem", sales);
@@ -231,7 +231,7 @@ namespace Example
             B.Set(levels, "levelsSo", so);
             B.Set(levels, "menu", menu);
             B.Button("OpenLevels", levels.transform, () => levels.LevelsPanelToggle(true));
-            GameObject panel = Panel("LevelsPanel", levels.transform, false);
+            GameObject panel = B.Panel("LevelsPanel", levels.transform, false);
             Transform p = panel.transform;
             B.Set(levels, "levelsPanel", panel);
             B.Set(levels, "titleText", B.Text("LevelTitle", p));
@@ -296,7 +296,7 @@ namespace Example
         static void BuildBoxPurchase(Transform c, Menu menu)
         {
             BoxPurchasePopupController box = B.Add<BoxPurchasePopupController>("BoxPurchase", c);
-            GameObject popup = Panel("BoxPurchasePopup", box.transform, false);
+            GameObject popup = B.Panel("BoxPurchasePopup", box.transform, false);
             B.Set(box, "menu", menu);
             B.Set(box, "boxPurchaseRequestPopup", popup);
             B.Set(box, "sceneTransitionNumberToOpenBoxPurchasePopup", 3);
@@ -335,7 +335,7 @@ namespace Example
         /// </summary>
         static void BuildMisteryBox(Transform c, Menu menu)
         {
-            GameObject go = Panel("MisteryBox", c, false);
+            GameObject go = B.Panel("MisteryBox", c, false);
             MisteryBoxController box = go.AddComponent<MisteryBoxController>();
             Transform m = go.transform;
             GameObject boxPanel = B.Obj("BoxPanel", m);
@@ -434,21 +434,6 @@ namespace Example
             scroll.content.sizeDelta = new Vector2(contentWidth, 300);
             scroll.GetComponent<RectTransform>().sizeDelta = scroll.viewport.sizeDelta;
             return scroll;
-        }
-
-        static GameObject Panel(string name, Transform parent, bool active)
-        {
-            GameObject go = B.Obj(name, parent);
-            go.SetActive(active);
-            return go;
-        }
-
-        static Sprite[] Sprites(string name, int count)
-        {
-            Sprite[] s = new Sprite[count];
-            for (int i = 0; i < count; i++)
-                s[i] = B.Sprite(name + i);
-            return s;
         }
     }
 }

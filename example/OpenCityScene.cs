@@ -57,12 +57,12 @@ namespace Example
             Transform c = canvas.transform;
             Gameplay_UI ui = canvas.AddComponent<Gameplay_UI>();
 
-            GameObject loading = Panel("GlobalLoading", c, false);
+            GameObject loading = B.Panel("GlobalLoading", c, false);
             ui.global_loading = loading;
             ui.global_loading_icon = B.Obj("LoadingIcon", loading.transform).GetComponent<RectTransform>();
 
             // HUD (the game menu hidden by pause, photo mode and the cinematic).
-            GameObject hud = Panel("HUD", c, true);
+            GameObject hud = B.Panel("HUD", c, true);
             Transform h = hud.transform;
             ui.game_menu = hud;
             ui.speed_text = B.Text("Speed", h, "0");
@@ -72,7 +72,7 @@ namespace Example
             ui.health_bar = B.Obj("HealthBar", h).transform;
             ui.fps_text = B.Text("FPS", h);
             ui.race_title = B.Text("RaceTitle", h);
-            ui.gps_arrow = Panel("GPSArrow", h, false).transform;
+            ui.gps_arrow = B.Panel("GPSArrow", h, false).transform;
             CanvasGroup driftGroup = B.Add<CanvasGroup>("DriftScore", h);
             driftGroup.alpha = 0;
             ui.drift_score_group = driftGroup;
@@ -81,18 +81,18 @@ namespace Example
             ui.drift_combo_fill = B.Add<Image>("DriftComboFill", driftGroup.transform);
 
             B.Button("Pause", h, ui.Pause);
-            ui.drift_mode_button_led = Panel("DriftModeLed", B.Button("DriftMode", h, ui.SetDriftMode).transform, false);
-            ui.manual_gearbox_button_led = Panel("ManualGearboxLed", B.Button("ManualGearbox", h, ui.SetManualGearbox).transform, false);
-            ui.accelerometerModeButtonLed = Panel("AccelerometerLed", B.Button("AccelerometerMode", h, ui.SetAccelerometerMode).transform, false);
+            ui.drift_mode_button_led = B.Panel("DriftModeLed", B.Button("DriftMode", h, ui.SetDriftMode).transform, false);
+            ui.manual_gearbox_button_led = B.Panel("ManualGearboxLed", B.Button("ManualGearbox", h, ui.SetManualGearbox).transform, false);
+            ui.accelerometerModeButtonLed = B.Panel("AccelerometerLed", B.Button("AccelerometerMode", h, ui.SetAccelerometerMode).transform, false);
             ui.reset_button = B.Button("ResetCar", h, ui.ResetCarPositionAndDeleteSave).gameObject;
-            ui.accelerometerModeControlsUI = Panel("AccelerometerControls", h, true);
-            GameObject arrows = Panel("ArrowsControls", h, true);
+            ui.accelerometerModeControlsUI = B.Panel("AccelerometerControls", h, true);
+            GameObject arrows = B.Panel("ArrowsControls", h, true);
             ui.arrowsModeControlsUI = arrows;
             Pedal("Gas", arrows.transform, 0, ui.SetGas);
             Pedal("Brake", arrows.transform, 0, ui.SetBrake);
             Pedal("Ebrake", arrows.transform, 0, ui.SetEbrake);
             Pedal("Steering", arrows.transform, -1, ui.SetSteering);
-            GameObject gearbox = Panel("GearboxMenu", h, true);
+            GameObject gearbox = B.Panel("GearboxMenu", h, true);
             ui.gearbox_menu = gearbox;
             B.Button("ShiftUp", gearbox.transform, ui.ShiftUp);
             B.Button("ShiftDown", gearbox.transform, ui.ShiftDown);
@@ -104,7 +104,7 @@ namespace Example
             ui.NOS_Obj = new[] { nosOn, nosOff, nosIndicator.gameObject };
 
             // Race HUD: lap, place, times, and the finish buttons.
-            GameObject raceUI = Panel("RaceUI", h, false);
+            GameObject raceUI = B.Panel("RaceUI", h, false);
             Transform ru = raceUI.transform;
             ui.race_mode_ui = raceUI;
             ui.lap_text = B.Text("Lap", ru);
@@ -115,7 +115,7 @@ namespace Example
 
             // Minimap: mask, map pivot, map (events, checkpoints, bots), player marker; far markers.
             Image mapMask = B.Add<Image>("MapMask", h);
-            GameObject minimap = Panel("Minimap", mapMask.transform, true);
+            GameObject minimap = B.Panel("Minimap", mapMask.transform, true);
             RectTransform minimapParent = B.Obj("MinimapParent", minimap.transform).GetComponent<RectTransform>();
             RectTransform mapPivot = B.Obj("MapPivot", minimapParent).GetComponent<RectTransform>();
             RectTransform map = B.Obj("Map", mapPivot).GetComponent<RectTransform>();
@@ -134,22 +134,22 @@ namespace Example
             B.Set(markerUI, "mapEventBtn", eventButton);
             ui.map_race_checkpoints = B.Obj("MapCheckpoints", map).transform;
             for (int i = 0; i < 8; i++)
-                Panel("MapCheckpoint" + i, ui.map_race_checkpoints, false).AddComponent<Image>();
+                B.Panel("MapCheckpoint" + i, ui.map_race_checkpoints, false).AddComponent<Image>();
             ui.map_bots = B.Obj("MapBots", map).transform;
             for (int i = 0; i < 4; i++)
-                Panel("MapBot" + i, ui.map_bots, false).AddComponent<Image>();
+                B.Panel("MapBot" + i, ui.map_bots, false).AddComponent<Image>();
             ui.far_events = B.Obj("FarEvents", minimap.transform).transform;
-            GameObject farMarker = Panel("FarEventMarker", ui.far_events, false);
+            GameObject farMarker = B.Panel("FarEventMarker", ui.far_events, false);
             B.Add<Image>("Arrow", farMarker.transform);
 
             // Name tags of other players (online).
             ui.players = new GameObject[0];
             ui.players_names_list = B.Obj("PlayersNames", h).transform;
             for (int i = 0; i < 4; i++)
-                B.Text("Name", Panel("PlayerTag" + i, ui.players_names_list, false).transform);
+                B.Text("Name", B.Panel("PlayerTag" + i, ui.players_names_list, false).transform);
 
             // Pause menu.
-            GameObject pause = Panel("PauseMenu", c, false);
+            GameObject pause = B.Panel("PauseMenu", c, false);
             Transform p = pause.transform;
             ui.pause_menu = pause;
             B.Text("PauseTitle", p, "PAUSED");
@@ -163,7 +163,7 @@ namespace Example
             ui.finishEventButton = B.Button("FinishEvent", p, ui.Exit_Race).gameObject;
 
             // Race confirmation at an event.
-            GameObject confirm = Panel("RaceConfirmation", c, false);
+            GameObject confirm = B.Panel("RaceConfirmation", c, false);
             ui.race_confirmation = confirm;
             B.Text("RaceConfirmationTitle", confirm.transform, "START RACE?");
             B.Button("StartRace", confirm.transform, ui.StartRace);
@@ -173,7 +173,7 @@ namespace Example
 
             // Finish list, double reward window, engine popup, teleport dialog.
             FinishPlayerListController finishList = B.Add<FinishPlayerListController>("FinishPlayerList", c);
-            GameObject list = Panel("List", finishList.transform, false);
+            GameObject list = B.Panel("List", finishList.transform, false);
             B.Text("FinishListTitle", list.transform, "RESULTS");
             FinishListCell[] cells = new FinishListCell[4];
             for (int i = 0; i < cells.Length; i++)
@@ -201,7 +201,7 @@ namespace Example
             B.Set(result, "okBtn", B.Button("CloseDoubleReward", result.transform, ui.CloseDoubleReward));
             B.Button("GetDoubleReward", result.transform, ui.GetDoubleReward);
 
-            GameObject engine = Panel("EnginePopup", c, false);
+            GameObject engine = B.Panel("EnginePopup", c, false);
             ui.engine_popup = engine;
             B.Text("EnginePopupTitle", engine.transform, "UPGRADE YOUR ENGINE?");
             B.Button("EngineOK", engine.transform, ui.EngineOK);
@@ -210,13 +210,13 @@ namespace Example
             B.Set(enableTimer, "enableTimeInSeconds", 2);
             B.Set(enableTimer, "objectToEnable", engineNo);
 
-            GameObject teleport = Panel("TeleportDialog", c, false);
+            GameObject teleport = B.Panel("TeleportDialog", c, false);
             B.Text("TeleportTitle", teleport.transform, "TELEPORT TO THE EVENT?");
             B.Button("AcceptTeleport", teleport.transform, ui.AcceptTeleport);
             B.Button("CancelTeleport", teleport.transform, () => ui.ToggleTeleportDialog(false));
 
             // Big map with pinch zoom; the map pivot moves into it.
-            GameObject bigmap = Panel("BigMap", c, false);
+            GameObject bigmap = B.Panel("BigMap", c, false);
             B.Text("BigMapTitle", bigmap.transform, "MAP");
             ScrollRect scroll = B.Add<ScrollRect>("BigMapScroll", bigmap.transform);
             RectTransform bigmapParent = B.Obj("BigMapParent", scroll.transform).GetComponent<RectTransform>();
@@ -248,7 +248,7 @@ namespace Example
             photo.exitButton = B.Button("ExitPhotoMode", c, () => photo.ActivatePhotoMode(false)).gameObject;
             B.Text("PhotoModeLabel", photo.exitButton.transform, "PHOTO MODE");
             photo.exitButton.SetActive(false);
-            photo.tutorial_ui = Panel("PhotoTutorial", c, true);
+            photo.tutorial_ui = B.Panel("PhotoTutorial", c, true);
             B.Button("SkipPhotoTutorial", photo.tutorial_ui.transform, photo.SkipTutorial);
             B.Button("PhotoMode", h, () => photo.ActivatePhotoMode(true));
 
@@ -263,7 +263,7 @@ namespace Example
 
             // Tutorial popup shown the first time.
             TutorialManager tutorial = B.Add<TutorialManager>("TutorialManager", r);
-            tutorial.tutorial = Panel("Tutorial", c, false);
+            tutorial.tutorial = B.Panel("Tutorial", c, false);
             B.Text("TutorialText", tutorial.tutorial.transform, "TUTORIAL");
             B.Button("CloseTutorial", tutorial.tutorial.transform, () => tutorial.tutorial.SetActive(false));
 
@@ -344,13 +344,6 @@ namespace Example
             root.SetActive(true);
         }
 
-        static GameObject Panel(string name, Transform parent, bool active)
-        {
-            GameObject go = B.Obj(name, parent);
-            go.SetActive(active);
-            return go;
-        }
-
         static Transform Point(string name, Transform parent, Vector3 position, float yaw)
         {
             Transform t = B.Obj(name, parent).transform;
@@ -407,7 +400,7 @@ namespace Example
         {
             GameLevelUI levelUI = B.Add<GameLevelUI>("GameLevelUI", c);
             Transform l = levelUI.transform;
-            GameObject hud = Panel("LevelHUD", l, true);
+            GameObject hud = B.Panel("LevelHUD", l, true);
             B.Set(levelUI, "levelUI", hud);
             B.Set(levelUI, "levelContorller", controller);
             B.Set(levelUI, "pointsText", B.Text("LevelPoints", hud.transform));
@@ -415,21 +408,21 @@ namespace Example
             B.Set(levelUI, "timeText", B.Text("LevelTime", hud.transform));
             B.Set(levelUI, "titleText", B.Text("LevelTitle", hud.transform));
             B.Set(levelUI, "restartLevelButton", B.Button("RestartLevel", hud.transform, levelUI.RestartLevelBtnClickHandler).gameObject);
-            GameObject win = Panel("LevelWinPopup", l, false);
+            GameObject win = B.Panel("LevelWinPopup", l, false);
             B.Set(levelUI, "winPopup", win);
             B.Text("LevelWinTitle", win.transform, "LEVEL COMPLETE");
             B.Set(levelUI, "coinsRewardText", B.Text("LevelCoins", win.transform));
-            GameObject prize = Panel("SpecialPrize", win.transform, true);
+            GameObject prize = B.Panel("SpecialPrize", win.transform, true);
             B.Set(levelUI, "specialPrize", prize);
             B.Set(levelUI, "specialPrizeImage", B.Add<Image>("SpecialPrizeImage", prize.transform));
             B.Set(levelUI, "specialPrizeText", B.Text("SpecialPrizeName", prize.transform));
             B.Button("LevelOK", win.transform, levelUI.OkBtnClickHandler);
-            GameObject lose = Panel("LevelLosePopup", l, false);
+            GameObject lose = B.Panel("LevelLosePopup", l, false);
             B.Set(levelUI, "losePopup", lose);
             B.Text("LevelLoseTitle", lose.transform, "LEVEL FAILED");
             B.Button("LevelLoseOK", lose.transform, levelUI.OkBtnClickHandler);
             B.Button("LevelRestart", lose.transform, levelUI.RestartLevelBtnClickHandler);
-            GameObject tutorial = Panel("LevelTutorial", l, false);
+            GameObject tutorial = B.Panel("LevelTutorial", l, false);
             B.Set(levelUI, "tutorialPopup", tutorial);
             B.Text("LevelTutorialText", tutorial.transform, "SCORE DRIFT POINTS BEFORE THE TIME RUNS OUT");
             B.Button("LevelTutorialOK", tutorial.transform, () => levelUI.TutorialPopupActive = false);

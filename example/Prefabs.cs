@@ -137,22 +137,15 @@ namespace Example
         static Vinyls MakeVinyls()
         {
             Vinyls v = Build.Add<Vinyls>("Vinyls", Holder);
-            v.shapes = Sprites("shape", 3);
-            v.numbers = Sprites("number", 3);
-            v.logos = Sprites("logo", 3);
-            v.patterns = Sprites("pattern", 2);
-            v.other = Sprites("other", 2);
-            v.emojis = Sprites("emoji", 2);
+            v.shapes = Build.Sprites("shape", 3);
+            v.numbers = Build.Sprites("number", 3);
+            v.logos = Build.Sprites("logo", 3);
+            v.patterns = Build.Sprites("pattern", 2);
+            v.other = Build.Sprites("other", 2);
+            v.emojis = Build.Sprites("emoji", 2);
             return v;
         }
 
-        static Sprite[] Sprites(string name, int count)
-        {
-            Sprite[] s = new Sprite[count];
-            for (int i = 0; i < count; i++)
-                s[i] = Build.Sprite(name + i);
-            return s;
-        }
 
         /// <summary>A player/bot car: the hierarchy Car.Awake and SetUpCar look up and the fields the Inspector sets.</summary>
         static GameObject MakeCar(string name, int price, int shp, float driveTrain, bool turbo, float[] gears)

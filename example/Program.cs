@@ -66,7 +66,7 @@ namespace Example
                     break;
                 case "click":
                     Button button = Find<Button>(rest);
-                    EngineLoop.Frame(button.onClick.Invoke);
+                    EngineLoop.Frame(() => button.Click());
                     break;
                 case "slide":
                     Slider slider = Find<Slider>(words[1]);

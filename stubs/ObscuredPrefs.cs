@@ -64,7 +64,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return p == null ? defaultValue : new Vector2((float)p[0], (float)p[1]);
         }
 
-        public static void SetVector2(string key, Vector2 value) => Write(key, value.x, value.y);
 
         public static Vector3 GetVector3(string key) => GetVector3(key, Vector3.zero);
 

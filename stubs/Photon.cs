@@ -206,7 +206,6 @@ namespace Photon.Pun
         private int readIndex;
 
         public bool IsWriting { get; }
-        public bool IsReading => !IsWriting;
         public int Count => data.Count;
 
         public PhotonStream(bool write, object[] incomingData)

@@ -274,14 +274,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.done = true;
-            }
-        }
-
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
     }
 

@@ -192,7 +192,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Change(key, s => s.strings[key] = value ?? "");
         public static bool HasKey(string key) => Locked(() => store.ints.ContainsKey(key) || store.floats.ContainsKey(key) || store.strings.ContainsKey(key));
         public static void DeleteKey(string key) => Change(key, null);
-        public static void DeleteAll() => Locked(() => (store, dirty) = (new Store(), true));
 
         public static void Save() => Locked(() =>
         {
@@ -269,32 +268,27 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    // Fed by the host. Key downs and ups show in the first frame after the change only; the rest holds until changed.
+    // Fed by the host. A key down shows in the first frame after the press only; the rest holds until changed.
     public static class Input
     {
         static readonly object sync = new object();
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), pendingUp = new HashSet<KeyCode>();
-        static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] touchList = new Touch[0];
         public static Vector3 mousePosition { get; private set; }
-        public static Vector2 mouseScrollDelta { get; private set; }
-        public static Vector3 acceleration { get; private set; }
+        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static Vector3 acceleration => Vector3.zero;
         public static int touchCount => touchList.Length;
         public static Touch[] touches => (Touch[])touchList.Clone();
         public static Touch GetTouch(int index) => touchList[index];
         public static bool GetKey(KeyCode key) => Locked(() => held.Contains(key));
         public static bool GetKeyDown(KeyCode key) => Locked(() => down.Contains(key));
-        public static bool GetKeyUp(KeyCode key) => Locked(() => up.Contains(key));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => Locked(() => axes.TryGetValue(axisName ?? "", out float v) ? v : 0f);
-        public static void SetKey(KeyCode key, bool isHeld) => Locked(() => isHeld ? held.Add(key) && pendingDown.Add(key) : held.Remove(key) && pendingUp.Add(key));
-        public static void SetMouseButton(int button, bool isHeld) => SetKey(KeyCode.Mouse0 + button, isHeld);
+        public static void SetKey(KeyCode key, bool isHeld) => Locked(() => isHeld ? held.Add(key) && pendingDown.Add(key) : held.Remove(key));
         public static void SetAxis(string axisName, float value) => Locked(() => axes[axisName] = value);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
-        public static void SetScrollDelta(Vector2 delta) => mouseScrollDelta = delta;
-        public static void SetAcceleration(Vector3 value) => acceleration = value;
         public static void SetTouches(params Touch[] list) => touchList = (Touch[])(list ?? new Touch[0]).Clone();
 
         static T Locked<T>(Func<T> action)
@@ -308,9 +302,7 @@ namespace UnityEngine
         internal static void BeginFrame() => Locked(() =>
         {
             (down, pendingDown) = (pendingDown, down);
-            (up, pendingUp) = (pendingUp, up);
             pendingDown.Clear();
-            pendingUp.Clear();
             return true;
         });
 
@@ -320,14 +312,11 @@ namespace UnityEngine
             {
                 held.Clear();
                 pendingDown.Clear();
-                pendingUp.Clear();
                 axes.Clear();
             }
             BeginFrame();
             SetTouches();
             mousePosition = Vector3.zero;
-            mouseScrollDelta = Vector2.zero;
-            acceleration = Vector3.zero;
         }
     }
 
@@ -352,19 +341,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-    }
-
     public static class SceneManager
     {
-        public static Scene GetActiveScene() => new Scene { name = EngineLoop.loadedLevelName, buildIndex = EngineLoop.loadedLevel };
-
         public static void LoadScene(string sceneName) => Application.LoadLevel(sceneName);
-        public static void LoadScene(int sceneBuildIndex) => Application.LoadLevel(sceneBuildIndex);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => Application.LoadLevelAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Application.LoadLevelAsync(sceneBuildIndex);
     }
 }

@@ -80,7 +80,6 @@ namespace UnityEngine
     {
         [SerializeField] private float m_Alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
 
         public float alpha
         {
@@ -217,7 +216,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform => GetComponent<RectTransform>();
     }
@@ -328,12 +326,6 @@ namespace UnityEngine.UI
             set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y);
         }
 
-        public float verticalNormalizedPosition
-        {
-            get => m_NormalizedPosition.y;
-            set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value);
-        }
-
         public Vector2 normalizedPosition
         {
             get => m_NormalizedPosition;
@@ -390,7 +382,6 @@ namespace UnityEngine.UI
         }
 
         public FitMode horizontalFit = FitMode.Unconstrained;
-        public FitMode verticalFit = FitMode.Unconstrained;
     }
 
     public class CanvasScaler : Behaviour

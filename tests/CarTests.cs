@@ -106,6 +106,27 @@ namespace Tests
             NoScriptErrors();
         }
 
+        // On a phone the on-screen controls drive the car; on a PC the keys own them.
+        [Fact]
+        public void OnScreenControls_OnAPhone_GasAndBrakeDriveTheCar()
+        {
+            System.Environment.SetEnvironmentVariable("GAME_PLATFORM", "Android");
+            try
+            {
+                Car car = EnterCity();
+                Type("slide Gas 1", "wait 3");
+                int speed = int.Parse(Shown(Type("show"), "Speed"));
+                Assert.InRange(speed, 30, 999);
+                Type("slide Gas 0", "slide Brake 1", "wait 1");
+                Assert.InRange(int.Parse(Shown(Type("show"), "Speed")), 0, speed - 20);
+                NoScriptErrors();
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("GAME_PLATFORM", null);
+            }
+        }
+
         [Fact]
         public void J20_DriftScore_DriftModeScoresSlidesAndPaysATenthToTheBank()
         {
