@@ -21,7 +21,7 @@ namespace Example
         static LevelCell levelCellPrefab;
 
         /// <summary>
-        /// The garage: camera, floor, car position, Car_List, Vinyls and the menu canvas with every
+        /// The garage: camera, floor, car position, Car_List and the menu canvas with every
         /// panel, built under a root that stays inactive until every field is set.
         /// </summary>
         public static void Build()
@@ -45,18 +45,12 @@ namespace Example
             for (int i = 0; i < carList.cars.Length; i++)
                 carList.cars_icons[i] = B.Sprite(carList.cars[i]);
 
-            Vinyls vinyls = B.Add<Vinyls>("Vinyls", r);
-            vinyls.shapes = B.Sprites("shape", 2);
-            vinyls.numbers = B.Sprites("number", 2);
-            vinyls.logos = B.Sprites("logo", 3);
-            vinyls.patterns = B.Sprites("pattern", 2);
-            vinyls.other = B.Sprites("other", 2);
-            vinyls.emojis = B.Sprites("emoji", 2);
 
             Transform c = B.Obj("Canvas", r, typeof(Canvas), typeof(CanvasScaler)).transform;
             Menu menu = c.gameObject.AddComponent<Menu>();
             menu.car_pos = carPos;
-            menu.vinyl_manager = vinyls;
+            // The vinyl sprite sets are one asset, shared with the cars.
+            menu.vinyl_manager = Prefabs.Vinyls;
             menu.selectedColor = Color.white;
             menu.bank_text = B.Text("Bank", c);
             menu.boxes = new List<Box> { new Box(BoxType.Big, Assets.BigBoxPrizes(), 3) };
