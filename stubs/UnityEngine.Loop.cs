@@ -63,11 +63,8 @@ namespace UnityEngine
             pendingOps.Clear();
         }
 
-        // A prefab asset: never in the scene (no messages, not found), kept across loads and Reset; Instantiate makes live copies.
-        public static GameObject NewPrefab(string name) => new GameObject(name) { isPrefab = true };
-
-        // Runs host code with Awake/OnEnable held back until it returns, as when a scene is loaded.
-        public static void Build(Action build)
+        // Runs a scene builder with Awake/OnEnable held back until it returns, as when a scene is loaded.
+        static void Build(Action build)
         {
             using LoopScope scope = Enter();
             suspend++;

@@ -81,7 +81,7 @@ namespace UnityEngine
     {
         static readonly List<(string path, Object asset)> assets = new List<(string, Object)>();
 
-        // A root GameObject registered here becomes a prefab asset (see EngineLoop.NewPrefab).
+        // A root GameObject registered here becomes a prefab asset: never in the scene, kept across loads.
         public static void Register(string path, Object asset)
         {
             path = path.Trim('/');
