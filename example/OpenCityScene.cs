@@ -119,6 +119,7 @@ namespace Example
             RectTransform minimapParent = B.Obj("MinimapParent", minimap.transform).GetComponent<RectTransform>();
             RectTransform mapPivot = B.Obj("MapPivot", minimapParent).GetComponent<RectTransform>();
             RectTransform map = B.Obj("Map", mapPivot).GetComponent<RectTransform>();
+            map.localEulerAngles = new Vector3(0, 0, 180); // turned so (-x, -z) marker places agree with the map's move
             ui.map_pivot = mapPivot;
             ui.minimap_map = map;
             ui.map_player_pivot = B.Obj("PlayerPivot", mapPivot).GetComponent<RectTransform>();
@@ -161,6 +162,8 @@ namespace Example
             ui.try_again_button_pause = B.Button("TryAgainPause", p, ui.TyAgain).gameObject;
             ui.restartEventButton = B.Button("RestartEvent", p, ui.RestartRace).gameObject;
             ui.finishEventButton = B.Button("FinishEvent", p, ui.Exit_Race).gameObject;
+            ui.restartEventButton.SetActive(false); // shown by StartRace
+            ui.finishEventButton.SetActive(false);
 
             // Race confirmation at an event.
             GameObject confirm = B.Panel("RaceConfirmation", c, false);
@@ -245,6 +248,7 @@ namespace Example
             photo.cameraTransform = camObj.transform;
             photo.Camera = camera;
             photo.maxDistanceToTarget = 60;
+            photo.collisionMask = 1; // the Default layer, where the city's colliders are
             photo.exitButton = B.Button("ExitPhotoMode", c, () => photo.ActivatePhotoMode(false)).gameObject;
             B.Text("PhotoModeLabel", photo.exitButton.transform, "PHOTO MODE");
             photo.exitButton.SetActive(false);

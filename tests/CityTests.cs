@@ -209,7 +209,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // LeftShift flies five times as fast, Q rises, the mouse turns the view; the exit button gives the camera back to CAM.
+        // LeftShift flies five times as fast, Q rises, E sinks to the ground, the mouse turns the view; the exit button gives the camera back to CAM.
         [Fact]
         public void PhotoMode_ShiftBoostsQRisesMouseTurnsAndExitButtonRestores()
         {
@@ -228,6 +228,8 @@ namespace Tests
             float yaw = cam.eulerAngles.y;
             Type("axis Mouse X 1", "wait 0.1", "axis Mouse X 0");
             Assert.InRange((cam.eulerAngles.y - yaw + 360) % 360, 5, 30);
+            Type("press E", "wait 3", "release E"); // down, but not through the ground
+            Assert.InRange(cam.position.y, 0, 1);
             Type("click ExitPhotoMode", "wait 0.1");
             Assert.True(Find<CAM>().enabled);
             Assert.Contains("Speed:", Type("show"));

@@ -94,11 +94,14 @@ namespace Tests
             Assert.Equal("TELEPORT TO THE EVENT?", Shown(Type("show"), "TeleportTitle"));
             Type("click AcceptTeleport");
             Vector3 at = ui.car.transform.position;
-            Assert.Contains(ui.events, e => Mathf.Abs(e.transform.position.x - at.x) < 0.01f && Mathf.Abs(e.transform.position.z - at.z) < 0.01f);
+            int e = Array.FindIndex(ui.events, ev => Mathf.Abs(ev.transform.position.x - at.x) < 0.01f && Mathf.Abs(ev.transform.position.z - at.z) < 0.01f);
+            Assert.True(e >= 0);
             Assert.InRange(at.y, 2.5f, 3f);
             Assert.Null(Shown(Type("show"), "BigMapTitle"));
             Type("wait 1.5");
             Assert.Equal("START RACE?", Shown(Type("show"), "RaceConfirmationTitle"));
+            // The car standing on the event is drawn on its minimap marker.
+            Assert.True(Vector3.Distance(ui.map_player_pivot.position, ui.map_events.GetChild(e + 1).position) < 2);
             NoScriptErrors();
         }
 
@@ -132,7 +135,9 @@ namespace Tests
             SavedEvents(0);
             Gameplay_UI ui = EnterCity(true);
             Assert.Equal("START RACE?", Shown(Type("show"), "RaceConfirmationTitle"));
+            Assert.False(ui.finishEventButton.activeSelf); // the pause menu offers FinishEvent only in a race
             Type("click StartRace", "wait 6");
+            Assert.True(ui.finishEventButton.activeSelf);
             string screen = Type("show");
             Assert.Equal("3", Shown(screen, "RaceTitle"));
             Assert.EndsWith("/4", Shown(screen, "Place")); // three bots and the player
