@@ -38,7 +38,7 @@ public class CarSaleSystem : MonoBehaviour
                 // With start-of-period sales, 3600 s after the restart the result is 3600, so
                 // 86400 - 3600 = 82800 s of discount are left.
                 var result = RESTART_TIMER_INTERVAL_IN_SECONDS - TimeLeft();
-                return result > 0 && result < SALE_INTERVAL_IN_SECONDS ? SALE_INTERVAL_IN_SECONDS - result : 0;
+                return result >= 0 && result < SALE_INTERVAL_IN_SECONDS ? SALE_INTERVAL_IN_SECONDS - result : 0;
             }
         }
     }

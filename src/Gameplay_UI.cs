@@ -249,7 +249,8 @@ public class Gameplay_UI : MonoBehaviour
 
     private void SetControlsUI()
     {
-
+        arrowsModeControlsUI.SetActive(car.ControlsMode == 0);
+        accelerometerModeControlsUI.SetActive(car.ControlsMode == 1);
     }
 
     void Start()
@@ -425,6 +426,7 @@ public class Gameplay_UI : MonoBehaviour
     private void DeleteSavedCarPosition()
     {
         ObscuredPrefs.DeleteKey("car_pos");
+        ObscuredPrefs.DeleteKey("car_rot");
     }
 
     private void ResetCarPosition()
@@ -1473,7 +1475,7 @@ public class Gameplay_UI : MonoBehaviour
     public void ShiftUp()
     {
         // Shifting up is blocked in the top gear.
-        if (car.gear < car.gears.Length - 1)
+        if (car.gear < car.gears.Length)
         {
             StartCoroutine(car.ShiftUp());
         }

@@ -50,7 +50,18 @@ public class PhotoMode : MonoBehaviour
     {
         if (isPhotoModeActive)
         {
-            HandlePCInput();
+            if (Application.isMobilePlatform)
+            {
+                HandleMobileInput();
+                if (isMoving)
+                    MoveByTouch();
+                else if (isRotating)
+                    RotateCameraBySwipe();
+                else if (isZooming)
+                    CameraZoom();
+            }
+            else
+                HandlePCInput();
         }
     }
 

@@ -276,6 +276,7 @@ namespace UnityEngine
         static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] touchList = new Touch[0];
+        static bool touchesSet;
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static Vector3 acceleration => Vector3.zero;
@@ -289,7 +290,7 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool isHeld) => Locked(() => isHeld ? held.Add(key) && pendingDown.Add(key) : held.Remove(key));
         public static void SetAxis(string axisName, float value) => Locked(() => axes[axisName] = value);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
-        public static void SetTouches(params Touch[] list) => touchList = (Touch[])(list ?? new Touch[0]).Clone();
+        public static void SetTouches(params Touch[] list) => (touchList, touchesSet) = ((Touch[])(list ?? new Touch[0]).Clone(), true);
 
         static T Locked<T>(Func<T> action)
         {
@@ -303,6 +304,13 @@ namespace UnityEngine
         {
             (down, pendingDown) = (pendingDown, down);
             pendingDown.Clear();
+            // Fingers put down or moved by the host show so for one frame, then hold still.
+            for (int i = 0; i < touchList.Length && !touchesSet; i++)
+            {
+                touchList[i].phase = TouchPhase.Stationary;
+                touchList[i].deltaPosition = Vector2.zero;
+            }
+            touchesSet = false;
             return true;
         });
 

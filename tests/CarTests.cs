@@ -106,19 +106,41 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // On a phone the on-screen controls drive the car; on a PC the keys own them.
+        // On a phone the on-screen controls drive the car (the arrows panel, or the tilt panel in accelerometer mode),
+        // ShiftUp reaches the top gear; photo mode takes touches: a held finger lifts the camera, a drag turns it, a pinch nears it.
         [Fact]
-        public void OnScreenControls_OnAPhone_GasAndBrakeDriveTheCar()
+        public void OnScreenControls_OnAPhone_DriveTheCarAndPhotoModeTakesTouches()
         {
             System.Environment.SetEnvironmentVariable("GAME_PLATFORM", "Android");
             try
             {
                 Car car = EnterCity();
-                Type("slide Gas 1", "wait 3");
+                Gameplay_UI ui = Find<Gameplay_UI>();
+                Assert.True(ui.arrowsModeControlsUI.activeSelf && !ui.accelerometerModeControlsUI.activeSelf);
+                Type("click AccelerometerMode");
+                Assert.True(!ui.arrowsModeControlsUI.activeSelf && ui.accelerometerModeControlsUI.activeSelf);
+                Type("click AccelerometerMode", "slide Gas 1", "wait 3");
                 int speed = int.Parse(Shown(Type("show"), "Speed"));
                 Assert.InRange(speed, 30, 999);
                 Type("slide Gas 0", "slide Brake 1", "wait 1");
                 Assert.InRange(int.Parse(Shown(Type("show"), "Speed")), 0, speed - 20);
+                Type("slide Brake 0", "click ManualGearbox");
+                for (int i = 0; i < 6; i++)
+                    Type("click ShiftUp", "wait 0.5");
+                Assert.Equal(car.gears.Length, car.gear);
+
+                Transform cam = Camera.main.transform;
+                Type("click PhotoMode");
+                Vector3 start = cam.position;
+                Type("touch 960 900", "wait 0.5");
+                Assert.InRange(cam.position.y - start.y, 1, 2);
+                float yaw = cam.eulerAngles.y;
+                Type("touch 1060 900", "wait 0.2", "touch");
+                Assert.InRange((yaw - cam.eulerAngles.y + 360) % 360, 6, 10);
+                start = cam.position;
+                Vector3 forward = cam.forward;
+                Type("touch 800 500 1100 500", "wait 0.1", "touch 700 500 1200 500", "wait 0.1", "touch");
+                Assert.InRange(Vector3.Dot(cam.position - start, forward), 1, 2);
                 NoScriptErrors();
             }
             finally

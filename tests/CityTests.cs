@@ -260,7 +260,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // Sent to the background, the car's place is saved; ReloadScene and Restart spawn it there; ResetCar sends it to a spawn and forgets the place.
+        // Sent to the background, the car's place is saved; ReloadScene and Restart spawn it there; ResetCar sends it to a spawn and forgets the place and heading.
         [Fact]
         public void CarPosition_SavedOnBackgroundUsedAtNextSpawnClearedByReset()
         {
@@ -276,7 +276,7 @@ namespace Tests
             Gameplay_UI ui = Find<Gameplay_UI>();
             Assert.True(Flat(saved, ui.car.transform.position) < 0.1f);
             Type("click ResetCar");
-            Assert.False(ObscuredPrefs.HasKey("car_pos"));
+            Assert.False(ObscuredPrefs.HasKey("car_pos") || ObscuredPrefs.HasKey("car_rot"));
             Assert.True(Flat(ui.spawns.GetChild(ui.player_spawn).position, ui.car.transform.position) < 0.1f);
             NoScriptErrors();
         }

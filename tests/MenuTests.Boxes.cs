@@ -38,8 +38,9 @@ namespace Tests
         [Fact]
         public void CarSale_DrawnOncePerThreeDaysOnSaleTheFirstDay()
         {
-            // First run: one car drawn from the sale list, the period starts now.
+            // First run: one car drawn from the sale list, the period starts now, on sale from its first second.
             Load("menu");
+            Assert.True(Shown("SaleBadge"));
             byte[] drawn = ObscuredPrefs.GetByteArray("indexArray");
             Assert.Single(drawn);
             Assert.InRange(drawn[0], 0, 1);
@@ -73,6 +74,9 @@ namespace Tests
             Reload();
             var shown = Program.Find<ScrollRect>("BoxPrizesScroll").content.GetComponentsInChildren<Text>().Select(t => t.text);
             Assert.Equal(Assets.BigBoxPrizes().Select(p => p.PrizeName).OrderBy(n => n), shown.OrderBy(n => n));
+            // The strip scrolls from its end at the scene's speed (0.5 a second).
+            Type("wait 1");
+            Assert.InRange(Program.Find<ScrollRect>("BoxPrizesScroll").horizontalNormalizedPosition, 0.45f, 0.55f);
             Type("click OpenMiteryBoxesList");
             Assert.False(Shown("BoxPurchasePopup"));
             Assert.True(Shown("IAPPanel") && Shown("MisteryBoxPanel"));

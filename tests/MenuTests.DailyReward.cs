@@ -39,10 +39,11 @@ namespace Tests
             Assert.Equal("DAY <i>2</i>", Day);
             Type("click GetReward");
             Assert.Equal("200 C", Text("Bank"));
+            Assert.Equal("11", Text("FuelCount"));
             Assert.Equal(DailyRewardState.Received, DailyRewardStateKeeper.State);
             Type("click GetRewardX2", "wait 1");
             Assert.Equal("400 C", Text("Bank"));
-            Assert.Equal("11", Text("FuelCount"));
+            Assert.Equal("12", Text("FuelCount"));
             Assert.False(Shown("GetRewardX2"));
             Assert.Matches(@"^(24H 0M|23H 59M)$", Text("DailyRewardTimer"));
             NoScriptErrors();

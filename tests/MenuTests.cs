@@ -81,6 +81,10 @@ namespace Tests
             Assert.Equal("not enough fuel!", Text("FuelPopupHeader"));
             Assert.Matches(@"^Refill fuel free in <i>0h 1[45]m</i>$", Text("TimeToUpdateFuel"));
             Assert.Equal(0, ObscuredPrefs.GetInt("fuelCount"));
+            // A level start refused the same way leaves level mode off.
+            Type("click OpenLevels", "click PlayLevel", "wait 0.1");
+            Assert.Equal("menu", Application.loadedLevelName);
+            Assert.False(Assets.Levels.LevelIsOnNow);
             NoScriptErrors();
         }
 

@@ -147,6 +147,11 @@ namespace DailyReward
                 menu.Win_Prize(reward.SpecialPrize);
             }
 
+            if (reward.FuelCount != 0)
+            {
+                FuelSystem.FuelCount += reward.FuelCount;
+            }
+
             // This time mark starts the 24-hour countdown.
             DailyRewardStateKeeper.RememberCurrentTimeInTimeMark();
             DailyRewardStateKeeper.State = DailyRewardState.Received;

@@ -244,13 +244,14 @@ namespace Levels
 
         public void PlayLevelButtonClickHandler()
         {
-            // Repeats the button's interactable rule in case the handler is called directly.
-            if (currentSelectedLevel <= lastLevel)
+            // Repeats the button's interactable rule in case the handler is called directly. Level
+            // mode is set only once the fuel check lets the race start.
+            if (currentSelectedLevel <= lastLevel && menu.fuel_system.CanStartRace())
             {
                 levelsSo.CurrentPlayableLevelIndex = currentSelectedLevel;
                 levelsSo.LevelIsOnNow = true;
                 ObscuredPrefs.SetInt("LevelMode", 1);
-                menu.GoSingle();
+                Application.LoadLevelAsync("open_city");
             }
         }
 

@@ -43,6 +43,7 @@ namespace LootboxMechanic
                 halfOfViewport = viewportRectTransform.rect.width / 2;
                 FillScrollList();
                 StartCoroutine(UpdateCellSizes());
+                StartCoroutine(ScrollPrizes());
             }
         }
 
