@@ -1,4 +1,6 @@
 // Stand-in for the Photon network service (Photon.Pun, Photon.Realtime): one local room, not the real service.
+// With GAME_SECOND_PLAYER=1 a second player joins it; the copies of this player's networked objects are what
+// the stand-in shows of that player's screen (nothing in src/ changes for them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,12 +48,23 @@ namespace Photon.Pun
     }
 
     /// <summary>
-    /// The connection. Connected to the one local room (only this player in it) while the env var
-    /// GAME_ONLINE is "1" and Disconnect has not been called since the last ConnectUsingSettings.
+    /// The connection. Connected to the one local room while the env var GAME_ONLINE is "1" and
+    /// Disconnect has not been called since the last ConnectUsingSettings. With GAME_SECOND_PLAYER
+    /// also "1", a second player (actor 2) joins a second after the start (or the last
+    /// ConnectUsingSettings) and keeps a copy of each object made here with Instantiate; Disconnect
+    /// ends his presence. A hidden handler, made with the first networked object and kept across
+    /// scenes as the real one, ticks the room every frame.
     /// </summary>
     public static class PhotonNetwork
     {
         private static bool disconnected;
+        private static double joinAt = 1, nextSend;
+        private static Player second;
+        private static PhotonHandler handler;
+        private static readonly List<PhotonView> made = new List<PhotonView>();
+
+        /// <summary>RPCs on their way to the second player's copies.</summary>
+        internal static readonly List<(PhotonView to, string method, object[] parameters)> inbox = new List<(PhotonView, string, object[])>();
 
         public static readonly Player LocalPlayer = new Player(1, "");
 
@@ -64,10 +77,15 @@ namespace Photon.Pun
         public static bool ConnectUsingSettings()
         {
             disconnected = false;
+            joinAt = Time + 1;
             return IsConnected;
         }
 
-        public static void Disconnect() => disconnected = true;
+        public static void Disconnect()
+        {
+            disconnected = true;
+            Leave();
+        }
 
         /// <summary>Clones the prefab registered in Resources under prefabName; null (with an error logged) outside a room or when missing.</summary>
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
@@ -83,19 +101,113 @@ namespace Photon.Pun
                 Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". It is not in Resources.");
                 return null;
             }
-            return (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+            var go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+            PhotonView view = go.GetComponent<PhotonView>();
+            view.prefab = prefab;
+            made.Add(view);
+            if (second != null)
+            {
+                MakeCopy(view);
+            }
+            if (handler == null)
+            {
+                handler = new GameObject("PhotonMono").AddComponent<PhotonHandler>();
+                UnityEngine.Object.DontDestroyOnLoad(handler);
+            }
+            return go;
         }
+
+        /// <summary>
+        /// Each frame: the second player's join when due; then ten times a second the RPCs on their
+        /// way to the copies arrive and each owned view's observed scripts stream to its copy.
+        /// </summary>
+        internal static void Tick()
+        {
+            made.RemoveAll(v => v == null);
+            if (!InRoom || Environment.GetEnvironmentVariable("GAME_SECOND_PLAYER") != "1")
+            {
+                return;
+            }
+            if (second == null)
+            {
+                if (Time >= joinAt)
+                {
+                    // The copies come first, so what the callbacks send the new player has somewhere to run.
+                    second = new Player(2, "");
+                    made.ForEach(MakeCopy);
+                    nextSend = Time;
+                    foreach (var script in UnityEngine.Object.FindObjectsOfType<MonoBehaviourPunCallbacks>().Where(s => s.enabled && s.photonView?.IsMine != false))
+                    {
+                        script.OnPlayerEnteredRoom(second);
+                    }
+                }
+                return;
+            }
+            if (Time < nextSend)
+            {
+                return;
+            }
+            nextSend = Time + 0.1;
+            var arrived = inbox.ToArray();
+            inbox.Clear();
+            foreach (var (to, method, parameters) in arrived.Where(rpc => rpc.to != null))
+            {
+                to.Execute(method, parameters);
+            }
+            foreach (PhotonView view in made.Where(v => v.copy != null))
+            {
+                var theirs = view.copy.GetComponents<MonoBehaviour>().OfType<IPunObservable>();
+                foreach (var (mine, copy) in view.GetComponents<MonoBehaviour>().OfType<IPunObservable>().Zip(theirs))
+                {
+                    var stream = new PhotonStream(true, null);
+                    mine.OnPhotonSerializeView(stream, new PhotonMessageInfo(LocalPlayer, Time, view));
+                    copy.OnPhotonSerializeView(new PhotonStream(false, stream.ToArray()), new PhotonMessageInfo(LocalPlayer, Time, view.copy));
+                }
+            }
+        }
+
+        /// <summary>The second player leaves: his copies go, with the RPCs on their way to them.</summary>
+        internal static void Leave()
+        {
+            second = null;
+            inbox.Clear();
+            foreach (PhotonView view in made.Where(v => v != null && v.copy != null))
+            {
+                UnityEngine.Object.Destroy(view.copy.gameObject);
+            }
+        }
+
+        /// <summary>The second player's copy of a networked object: a clone of the same prefab, not mine.</summary>
+        private static void MakeCopy(PhotonView view)
+        {
+            var go = (GameObject)UnityEngine.Object.Instantiate(view.prefab, view.transform.position, view.transform.rotation);
+            view.copy = go.GetComponent<PhotonView>();
+            view.copy.TransferOwnership(second.ActorNumber);
+        }
+    }
+
+    /// <summary>The service's hidden handler: ticks the room; destroyed (by an engine reset), the second player leaves.</summary>
+    internal class PhotonHandler : MonoBehaviour
+    {
+        private void Update() => PhotonNetwork.Tick();
+
+        private void OnDestroy() => PhotonNetwork.Leave();
     }
 
     /// <summary>
     /// The network identity of an object. It belongs to the local player unless TransferOwnership
     /// handed it to another actor (a remote player's copy). RPCs to All/MasterClient run the [PunRPC]
-    /// method on every script of this object at once; Others or a given other Player reach nobody.
-    /// Outside a room an RPC is not sent and runs nowhere.
+    /// method on every script of this object at once; RPCs to All, Others or the second player run
+    /// on the second player's copy (if any) at the room's next tick. Outside a room an RPC is not
+    /// sent and runs nowhere.
     /// </summary>
     public class PhotonView : Behaviour
     {
         private int ownerActorNr;
+
+        /// <summary>The prefab PhotonNetwork.Instantiate cloned, and the second player's copy of this object.</summary>
+        internal GameObject prefab;
+        internal PhotonView copy;
 
         public bool IsMine => ownerActorNr == 0 || ownerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
 
@@ -107,11 +219,14 @@ namespace Photon.Pun
             {
                 return;
             }
-            if (target == RpcTarget.Others || target == RpcTarget.OthersBuffered)
+            if (target != RpcTarget.Others && target != RpcTarget.OthersBuffered)
             {
-                return;
+                Execute(methodName, parameters);
             }
-            Execute(methodName, parameters);
+            if (target != RpcTarget.MasterClient)
+            {
+                ToCopy(methodName, parameters);
+            }
         }
 
         public void RPC(string methodName, Player targetPlayer, params object[] parameters)
@@ -123,6 +238,19 @@ namespace Photon.Pun
             if (targetPlayer != null && targetPlayer.ActorNumber == PhotonNetwork.LocalPlayer.ActorNumber)
             {
                 Execute(methodName, parameters);
+            }
+            else if (targetPlayer != null)
+            {
+                ToCopy(methodName, parameters);
+            }
+        }
+
+        /// <summary>The second player's copy runs it at the room's next tick, as a message arrives later.</summary>
+        private void ToCopy(string methodName, object[] parameters)
+        {
+            if (copy != null)
+            {
+                PhotonNetwork.inbox.Add((copy, methodName, parameters));
             }
         }
 
@@ -136,7 +264,7 @@ namespace Photon.Pun
             return false;
         }
 
-        private void Execute(string methodName, object[] parameters)
+        internal void Execute(string methodName, object[] parameters)
         {
             parameters = parameters ?? new object[0];
             var info = new PhotonMessageInfo(PhotonNetwork.LocalPlayer, PhotonNetwork.Time, this);
@@ -254,7 +382,7 @@ namespace Photon.Pun
         public PhotonView photonView => GetComponent<PhotonView>();
     }
 
-    /// <summary>Room callbacks; never raised, since no one else joins the local room.</summary>
+    /// <summary>Room callbacks; OnPlayerEnteredRoom is raised when the second player joins, OnPlayerLeftRoom never.</summary>
     public class MonoBehaviourPunCallbacks : MonoBehaviourPun
     {
         public virtual void OnPlayerEnteredRoom(Player newPlayer)

@@ -15,6 +15,7 @@ namespace Tests
         void IDisposable.Dispose()
         {
             Environment.SetEnvironmentVariable("GAME_ONLINE", null);
+            Environment.SetEnvironmentVariable("GAME_SECOND_PLAYER", null);
             Environment.SetEnvironmentVariable("GAME_PLATFORM", null);
             Dispose();
         }

@@ -10,12 +10,16 @@ namespace Tests
 {
     public class OnlineTests : CityTest
     {
-        Car OpenRoom(string playerName)
+        Car OpenRoom(string playerName, bool secondPlayer = false)
         {
+            System.Environment.SetEnvironmentVariable("GAME_SECOND_PLAYER", secondPlayer ? "1" : null);
             GoOnline();
             ObscuredPrefs.SetString("PlayerName", playerName);
             return OpenCity();
         }
+
+        /// <summary>The second player's copy of the car, made by the stand-in room as he joins.</summary>
+        static Car Copy() => All<Car>().Single(c => !c.photonView.IsMine);
 
         static string[] ChatLines() => Program.Find<Text>("ChatLog").text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
 
@@ -94,25 +98,24 @@ namespace Tests
             copy.OnPhotonSerializeView(new PhotonStream(false, data), new PhotonMessageInfo(PhotonNetwork.LocalPlayer, PhotonNetwork.Time, copy.photonView));
         }
 
-        // J30: a remote copy is a kinematic NetPlayer that glides to its owner's streamed place, shows its name tag and dies by Kill_RPC.
+        // J30: the joining second player's copy of the car is a kinematic NetPlayer that follows, shows the name and dies with it.
         [Fact]
-        public void J30_OnlineSync_RemoteCopyFollowsOwnerShowsNameAndDiesByRpc()
+        public void J30_OnlineSync_SecondPlayersCopyFollowsOwnerShowsNameAndDies()
         {
-            Car owner = OpenRoom("Ann");
-            Car copy = RemoteCopy(owner.transform.position + new Vector3(6, 0, 8));
-            object[] state = Write(owner);
-            Read(copy, state);
-            copy.photonView.RPC("Send_Player_Name_RPC", RpcTarget.All, "Bob");
-            Type("wait 0.5");
+            Car owner = OpenRoom("Ann", true);
+            Type("wait 1");
+            Car copy = Copy();
             Assert.Equal("NetPlayer", copy.tag);
             Assert.True(copy.GetComponent<Rigidbody>().isKinematic);
-            Assert.True(Vector3.Distance(copy.transform.position, (Vector3)state[0]) < 1);
-            Assert.Contains("Name: Bob", Type("show"));
-            copy.photonView.RPC("Kill_RPC", RpcTarget.All);
-            Type("wait 0.05");
+            Assert.Contains("Name: Ann", Type("show"));
+            // The owner drives off about 20 m and turns about 60 degrees.
+            Type("press UpArrow", "press LeftArrow", "wait 1", "release LeftArrow", "wait 1", "release UpArrow", "wait 1");
+            Assert.True(Vector3.Distance(copy.transform.position, owner.transform.position) < 5);
+            Assert.True(Vector3.Angle(copy.transform.forward, owner.transform.forward) < 2);
+            owner.health = 0;
+            Type("wait 0.3");
             Assert.True(copy.dead);
             Assert.True(copy.dead_fx.gameObject.activeSelf);
-            Assert.False(owner.dead);
             NoScriptErrors();
         }
 
@@ -155,21 +158,17 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // The owner's saved looks (part and body colour), sent as car data, are put on the remote copy.
+        // The owner's saved looks (part and body colour) reach the second player's copy in the car data sent as he joins.
         [Fact]
-        public void CarData_RemoteCopyTakesOwnersLooks()
+        public void CarData_SecondPlayersCopyTakesOwnersLooks()
         {
             Load("menu");
             // What the garage saves for a wing spoiler and red paint.
             ObscuredPrefs.SetInt("CAR_0Spoiler", 2);
             ObscuredPrefs.SetVector3("CAR_0BodyColor", new Vector3(1, 0, 0));
-            Car owner = OpenRoom("Ann");
-            Car copy = RemoteCopy(owner.transform.position + new Vector3(5, 0, 0));
-            Type("wait 0.05");
-            // What SendCarData puts on the wire (the stand-in room has no other player to carry it).
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(owner.carData));
-            copy.photonView.RPC("Send_Car_Data_RPC", RpcTarget.All, bytes);
-            Type("wait 0.05");
+            OpenRoom("Ann", true);
+            Type("wait 1.1");
+            Car copy = Copy();
             Transform spoiler = copy.customize_parts.First(p => p.name == "Spoiler");
             Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => spoiler.GetChild(i).gameObject.activeSelf));
             Assert.Equal(new Color(1, 0, 0), copy.livery_canvas.transform.Find("color").GetComponent<Image>().color);
