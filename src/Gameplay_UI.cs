@@ -1368,6 +1368,8 @@ public class Gameplay_UI : MonoBehaviour
         global_loading.SetActive(true);
         race_mode = false;
         race_mode_ui.SetActive(false);
+        restartEventButton.SetActive(false);
+        finishEventButton.SetActive(false);
         car.WaitMode = false;
         car.EBrakeValue = 0;
         car.BrakeValue = 0;

@@ -227,6 +227,10 @@ namespace Tests
                     Assert.Equal(450, ObscuredPrefs.GetInt("Bank"));
                 }
             }
+            // A race left through the pause menu's FinishEvent is no longer offered there.
+            Type("click TryAgain", "wait 8.6", "click Pause", "click FinishEvent", "click Continue", "wait 0.5");
+            Assert.False(ui.finishEventButton.activeSelf);
+            Assert.False(ui.restartEventButton.activeSelf);
             NoScriptErrors();
         }
 
