@@ -26,12 +26,12 @@ public class CarSaleSystem : MonoBehaviour
     {
         get
         {
-            // With end-of-period sales, TimeLeft of 1800 s gives 86400 - 1800 = 84600 s of
+            // With end-of-period sales, TimeLeft of 1800 s gives 86400 - 84600 = 1800 s of
             // discount still left; the sale stays off while TimeLeft is above one day.
             if (discountInEndOfPeriod)
             {
                 var result = SALE_INTERVAL_IN_SECONDS - TimeLeft();
-                return result > 0 && result < SALE_INTERVAL_IN_SECONDS ? result : 0;
+                return result > 0 && result < SALE_INTERVAL_IN_SECONDS ? SALE_INTERVAL_IN_SECONDS - result : 0;
             }
             else
             {

@@ -355,6 +355,7 @@ public class Gameplay_UI : MonoBehaviour
             {
                 Destroy(e);
             }
+            events = new GameObject[0];
         }
 
         int activeEvents = 0;
@@ -972,9 +973,8 @@ public class Gameplay_UI : MonoBehaviour
         event_mini_far.transform.GetChild(0).GetComponent<Image>().color = color;
         event_mini_far.gameObject.SetActive(true);
 
-        // The events array is rebuilt from the tag after each add, so events[i] follows tag search
-        // order and not add order.
-        events = GameObject.FindGameObjectsWithTag("Events");
+        // Each add appends to the events array, so events[i] follows add order like the markers.
+        events = new List<GameObject>(events) { temp }.ToArray();
     }
 
     

@@ -234,6 +234,8 @@ namespace Tests
         {
             Load("menu");
             Type("slide HueSlider 0.5", "mouse 1050 390", "press Mouse0");
+            // The palette is tinted with the slider's pure hue.
+            Near(Color.HSVToRGB(0.5f, 1, 1), Program.Find<Image>("Palette").color);
             Menu menu = Find<Menu>();
             Assert.True(menu.paint_mod);
             Color picked = Color.HSVToRGB(0.5f, 0.95f, 0.95f);

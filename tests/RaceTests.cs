@@ -86,8 +86,9 @@ namespace Tests
             Type("click OpenMap", "wait 0.05");
             Assert.Equal("MAP", Shown(Type("show"), "BigMapTitle"));
             Assert.Equal(5, Enumerable.Range(1, 5).Count(i => ui.map_events.GetChild(i).Find("EventButton").gameObject.activeInHierarchy));
-            Type("touch 100 100 200 200", "touch 80 80 220 220", "touch 60 60 240 240");
+            Type("touch 100 100 200 200", "touch 80 80 220 220", "touch 60 60 240 240", "touch 60 240 240 60");
             Assert.InRange(ui.map_pivot.localScale.x, 1.5f, 3f);
+            Assert.NotEqual(0, ui.map_pivot.localEulerAngles.z);
             Type("touch");
 
             Type("click EventButton");
@@ -98,6 +99,8 @@ namespace Tests
             Assert.True(e >= 0);
             Assert.InRange(at.y, 2.5f, 3f);
             Assert.Null(Shown(Type("show"), "BigMapTitle"));
+            // Closing the big map turns it back to no rotation.
+            Assert.Equal(Quaternion.identity, ui.map_pivot.localRotation);
             Type("wait 1.5");
             Assert.Equal("START RACE?", Shown(Type("show"), "RaceConfirmationTitle"));
             // The car standing on the event is drawn on its minimap marker.

@@ -96,7 +96,7 @@ namespace ColorPicker
             SelectedColor = Color.HSVToRGB(imageColorH, selectedS, selectedV);
 
             UpdateColorIndicatorColor(selectedColor);
-            UpdatePaletteImageColor(selectedColor);
+            UpdatePaletteImageColor(Color.HSVToRGB(imageColorH, 1, 1));
 
             OnNewColorSelected?.Invoke(selectedColor);
         }

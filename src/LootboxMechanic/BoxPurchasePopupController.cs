@@ -81,6 +81,7 @@ namespace LootboxMechanic
         {
             while (true)
             {
+                contentWidth = contentRectTransform.rect.width;
                 RecalculateSizeOfCells();
                 yield return null;
             }

@@ -154,7 +154,7 @@ namespace UI
 			// and no rotation.
 			StopAllCoroutines();
 			mapRectTransform.localScale = new Vector3(normalMapScale, normalMapScale, normalMapScale);
-			mapRectTransform.localRotation = new Quaternion();
+			mapRectTransform.localRotation = Quaternion.identity;
 		}
 	}
 }
