@@ -79,8 +79,8 @@ public class Race : MonoBehaviour
 
 
     /// <summary>
-    /// Place counts the rivals ahead: a higher lap, a later checkpoint on the same lap, or the same
-    /// checkpoint but closer to it.
+    /// Place counts the rivals ahead: one that has finished (and waits), a higher lap, a later
+    /// checkpoint on the same lap, or the same checkpoint but closer to it.
     /// </summary>
     public void FixedUpdate()
     {
@@ -92,7 +92,7 @@ public class Race : MonoBehaviour
             {
                 if (cars[i] != player_car)
                 {
-                    if (cars[i].lap > player_car.lap)
+                    if (cars[i].lap > player_car.lap || cars[i].WaitMode)
                     {
                         player_place++;
                     }
@@ -173,11 +173,10 @@ public class Race : MonoBehaviour
                         {
                             game_manager.gps_target = null;
                             game_manager.Finish(player_place, race_time);
+                            // Set when the player finishes, which stops the timer and placing; a
+                            // rival's finish only stops that rival.
+                            finished = true;
                         }
-
-                        // Set when any car finishes, player or not, which stops the timer and
-                        // placing for everyone.
-                        finished = true;
                     }
                 }
                 else
@@ -188,9 +187,8 @@ public class Race : MonoBehaviour
                     {
                         game_manager.gps_target = null;
                         game_manager.Finish(player_place, race_time);
+                        finished = true;
                     }
-
-                    finished = true;
                 }
             }
         }

@@ -203,7 +203,7 @@ namespace Tests
                 Race race = ui.current_race;
                 Car bot = race.cars.First(c => c.CompareTag("Bot"));
                 // A bot runs both laps first; its finish ends the race for the others' places.
-                Drive(race, bot, () => race.finished);
+                Drive(race, bot, () => bot.WaitMode);
                 Drive(race, ui.car, () => ui.ok_button.activeSelf);
                 string screen = Type("show");
                 Assert.Equal("YOU LOSE", Shown(screen, "RaceTitle"));
@@ -231,6 +231,34 @@ namespace Tests
             Type("click TryAgain", "wait 8.6", "click Pause", "click FinishEvent", "click Continue", "wait 0.5");
             Assert.False(ui.finishEventButton.activeSelf);
             Assert.False(ui.restartEventButton.activeSelf);
+            NoScriptErrors();
+        }
+
+        // Issue 21 (16): a bot's finish stops only that bot; the clock and places run on, and the bot stays ahead
+        // of a player who reaches the line after it, even one nearer the line than the stopped bot.
+        [Fact]
+        public void Race_ABotFinishingFirstLeavesTheClockAndPlacesRunning()
+        {
+            SavedEvents(1);
+            Gameplay_UI ui = EnterCity(false);
+            Type("click StartRace", "wait 8.6");
+            Race race = ui.current_race;
+            Car bot = race.cars.First(c => c.CompareTag("Bot"));
+            Drive(race, bot, () => bot.WaitMode);
+            float botTime = race.race_time;
+            Drive(race, ui.car, () => ui.car.lap == 2 && ui.car.checkpoint == race.checkpoints.childCount - 1);
+            // The bot stopped 16 m past the line; the player comes up to 12 m before it, short of the 10 m finish.
+            Vector3 line = race.checkpoints.GetChild(ui.car.checkpoint).position;
+            bot.transform.position = new Vector3(line.x, bot.transform.position.y, line.z + 16);
+            ui.car.transform.position = new Vector3(line.x, ui.car.transform.position.y, line.z - 12);
+            Type("wait 1");
+            Assert.True(race.race_time > botTime + 1);
+            Assert.Equal("2/4", Shown(Type("show"), "Place"));
+            Drive(race, ui.car, () => ui.ok_button.activeSelf);
+            string screen = Type("show");
+            Assert.Equal("YOU LOSE", Shown(screen, "RaceTitle"));
+            Assert.Equal(ui.time_to_string(race.race_time), Shown(screen, "TotalTime"));
+            Assert.True(race.race_time > botTime + 1);
             NoScriptErrors();
         }
 
