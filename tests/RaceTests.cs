@@ -365,5 +365,33 @@ namespace Tests
                 Assets.Levels.PlayerWonCurrentLevel = false;
             }
         }
+
+        // Issue 21 (6): the target reached in the clock's last second wins when the clock runs out.
+        [Fact]
+        public void LevelMode_TheScoreTargetReachedInTheLastSecondWins()
+        {
+            Level second = Assets.Levels.Levels[1];
+            int seconds = second.TimeInSeconds;
+            try
+            {
+                ObscuredPrefs.SetInt("lastOpenLevel", 1); // level 2: 4000 points
+                second.TimeInSeconds = 2;
+                Load("menu");
+                Type("click OpenLevels", "click PlayLevel", "wait 7.3");
+                Assert.Equal(1, Find<GameLevelContorller>().SecondsToEndLevel);
+                Find<Gameplay_UI>().total_drift_score = 4000;
+                Type("wait 1");
+                string screen = Type("show");
+                Assert.Equal("LEVEL COMPLETE", Shown(screen, "LevelWinTitle"));
+                Assert.Null(Shown(screen, "LevelLoseTitle"));
+                NoScriptErrors();
+            }
+            finally
+            {
+                second.TimeInSeconds = seconds;
+                Assets.Levels.LevelIsOnNow = false;
+                Assets.Levels.PlayerWonCurrentLevel = false;
+            }
+        }
     }
 }

@@ -66,8 +66,8 @@ namespace Levels
         {
             SecondsToEndLevel = CurrentLevel.TimeInSeconds;
            
-            // The score is checked at the start of each second. When the count reaches zero the
-            // loop ends and OnLose runs with no further check.
+            // The score is checked at the start of each second and once more when the count
+            // reaches zero, so points scored in the last second still win.
             while (SecondsToEndLevel > 0)
             {
                 if (Score >= CurrentLevel.PointsToWin)
@@ -80,7 +80,10 @@ namespace Levels
             }
 
 
-            OnLose();
+            if (Score >= CurrentLevel.PointsToWin)
+                OnWin();
+            else
+                OnLose();
         }
 
         private void OnWin()
