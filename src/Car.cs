@@ -513,10 +513,13 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     /// <summary>
     /// Each car gets its own canvas and camera rendering into a private texture that body materials
     /// use as livery. It is placed 200 units below the origin, away from the scene. Computer cars
-    /// use 1024 instead of 2048 to save memory.
+    /// use 1024 instead of 2048 to save memory. It is made once: a later SetUpCar, as received car
+    /// data runs it, draws on the same livery.
     /// </summary>
     void Create_Livery()
     {
+        if (livery_canvas)
+            return;
         int res = 2048;
         if (AI)
             res = 1024;

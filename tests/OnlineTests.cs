@@ -172,6 +172,8 @@ namespace Tests
             Transform spoiler = copy.customize_parts.First(p => p.name == "Spoiler");
             Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => spoiler.GetChild(i).gameObject.activeSelf));
             Assert.Equal(new Color(1, 0, 0), copy.livery_canvas.transform.Find("color").GetComponent<Image>().color);
+            // Issue 21 (17): the copy set up at its start draws the received look on that same livery; one each.
+            Assert.Equal(2, All<Transform>().Count(t => t.name == "LiveryCanvas(Clone)"));
             NoScriptErrors();
         }
 
