@@ -25,7 +25,7 @@ public class Bullet : MonoBehaviour
         {
             col.collider.transform.parent.GetComponent<Car>().health -= damage;
         }
-        if (Vector3.Angle(Camera.main.transform.position + Camera.main.transform.forward, transform.position) < 55)
+        if (Vector3.Angle(Camera.main.transform.forward, transform.position - Camera.main.transform.position) < 55)
         {
             GameObject impact = Instantiate(impact_fx.gameObject, col.contacts[0].point - Camera.main.transform.forward * 1, Quaternion.Euler(col.contacts[0].normal));
             impact.GetComponent<ParticleSystem>().Emit(1);

@@ -179,10 +179,13 @@ namespace Tests
 
         // J31: guns are turned off by Car.SetUpCar and nothing sets deathmatch_race, so the test turns the car's guns on and
         // sets gun.shooting as a host would; bullets fly, hit the car ahead and lower its health, not the shooter's.
-        [Fact]
-        public void J31_Guns_BulletsHitTargetCarAndLowerItsHealth()
+        // Issue 21 (1): the hits in view show their impact also where the shot crosses the world origin (z -10).
+        [Theory]
+        [InlineData(200)]
+        [InlineData(-10)]
+        public void J31_Guns_BulletsHitTargetCarAndLowerItsHealth(float z)
         {
-            Car shooter = OpenCity(new Vector3(0, 0, 200));
+            Car shooter = OpenCity(new Vector3(0, 0, z));
             Transform s = shooter.transform;
             // The target is set up as Gameplay_UI.SpawnBot sets a waiting race bot.
             Car target = ((GameObject)Object.Instantiate(Resources.Load("Cars/" + Prefabs.CarNames[1]), s.position + s.forward * 15, s.rotation)).GetComponent<Car>();
