@@ -18,10 +18,10 @@ public class Mesh_Combine : MonoBehaviour
 
         for (int i = 0; i < meshFilters.Length; i++)
         {
-            // Each entry keeps the child's world matrix, so combined vertices land where the
-            // children stood.
+            // Each entry keeps the child's matrix relative to this object, which draws the result
+            // with its own transform, so combined vertices land where the children stood.
             combine[i].mesh = meshFilters[i].sharedMesh;
-            combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
+            combine[i].transform = transform.worldToLocalMatrix * meshFilters[i].transform.localToWorldMatrix;
 
             // Disabling the child also hides its renderer; GetComponentsInChildren includes this
             // object's own filter too.

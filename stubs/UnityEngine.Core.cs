@@ -314,6 +314,17 @@ namespace UnityEngine
             }
         }
 
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, DivideScale(Vector3.one, localScale))
+                    * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(localRotation), Vector3.one)
+                    * Matrix4x4.TRS(-localPosition, Quaternion.identity, Vector3.one);
+                return parentT == null ? local : local * parentT.worldToLocalMatrix;
+            }
+        }
+
         public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 p = localPosition + localRotation * Vector3.Scale(localScale, point);

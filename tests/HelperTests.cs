@@ -72,6 +72,26 @@ namespace Tests
             NoScriptErrors();
         }
 
+        // Issue 21 (7): props merged under a root away from the origin, turned and scaled, are drawn where they stood.
+        [Fact]
+        public void MeshCombine_MovedTurnedScaledRootDrawsPropsWhereTheyStood()
+        {
+            GameObject props = Build.Obj("Props", null, typeof(MeshFilter), typeof(MeshRenderer));
+            props.transform.position = new Vector3(10, 2, -5);
+            props.transform.rotation = Quaternion.Euler(0, 90, 0);
+            props.transform.localScale = new Vector3(2, 2, 2);
+            GameObject lamp = Build.Obj("Lamp", props.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            lamp.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0, 4, 0) } };
+            lamp.transform.position = new Vector3(20, 0, 30);
+            Vector3[] stood = { lamp.transform.TransformPoint(Vector3.zero), lamp.transform.TransformPoint(new Vector3(0, 4, 0)) };
+            props.AddComponent<Mesh_Combine>();
+            Vector3[] drawn = props.GetComponent<MeshFilter>().mesh.vertices.Select(props.transform.TransformPoint).ToArray();
+            Assert.Equal(2, drawn.Length);
+            for (int i = 0; i < 2; i++)
+                Assert.True(Vector3.Distance(stood[i], drawn[i]) < 0.001f);
+            NoScriptErrors();
+        }
+
         // In the editor Car_List rebuilds its list from Resources "Cars", cheapest first, with the prefabs' icons.
         // Car.SetUpMod builds a mod car's body from Mod_Manager: the mod's model and parts, its wheel offsets, part prices.
         [Fact]
