@@ -58,6 +58,8 @@ namespace Tests
                 PathPoint at = points.Single(p => Flat(p.Position, car.transform.position) < 1);
                 Assert.Same(at.ConnectedPoints[0].transform, car.TargetTransform);
             }
+            // Issue 21 (10): each body takes its random colour in the standard colour property.
+            Assert.All(cars, c => Assert.NotEqual(Color.white, ((MeshRenderer)Build.Get(c, "vehicalMeshRenderer")).materials[0].color));
             Type("wait 1.5");
             foreach (TrafficCar car in cars)
                 Assert.True(Flat(car.transform.position, car.TargetTransform.position) < Flat(start[car], car.TargetTransform.position) - 1);

@@ -82,7 +82,7 @@ namespace CarTraficSystem
                 Color color = Random.ColorHSV(0, 1, 0, 1, 0.7f, 1);
 
                 // Renderer.materials returns per-renderer copies, so only this car changes colour.
-                vehicalMeshRenderer.materials[bodyMaterialIndex].SetColor ("MainColor", color);
+                vehicalMeshRenderer.materials[bodyMaterialIndex].SetColor ("_Color", color);
             }
         }
 
