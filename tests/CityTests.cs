@@ -87,6 +87,20 @@ namespace Tests
             NoScriptErrors();
         }
 
+        // Issue 21 (15): DestroyPool removes the pooled cars whole, also an active one moved out of the pool's root.
+        [Fact]
+        public void TrafficPool_DestroyPoolRemovesCarsOutsideItsRoot()
+        {
+            OpenCity();
+            GameObject moved = All<TrafficCar>()[0].gameObject;
+            moved.transform.SetParent(null);
+            Find<TrafficCarsPool>().DestroyPool();
+            Type("wait 0.05");
+            Assert.True(moved == null);
+            Assert.Empty(All<TrafficCarWheel>());
+            NoScriptErrors();
+        }
+
         // Off (as a race starts it): the paths close and unseen cars go back; on again: unseen points get cars again.
         [Fact]
         public void Traffic_ToggleOffReturnsUnseenCarsAndOnRespawnsAtPoints()

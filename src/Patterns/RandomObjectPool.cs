@@ -136,7 +136,7 @@ namespace Patterns
             foreach (var instObj in instPooledObjects)
             {
                 if(instObj.Value != null)
-                    Destroy(instObj.Value);
+                    Destroy(instObj.Value.gameObject);
             }
         }
     }
