@@ -20,7 +20,7 @@ public class FPS_Controller : MonoBehaviour
         speed = rb.velocity.magnitude;
         direction = new Vector2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical"));
         look_direction = new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"));
-        cam.Rotate(cam.right*-look_direction.y);
+        cam.Rotate(Vector3.right*-look_direction.y);
         // Yaw turns by a tenth of mouse X each physics step.
         transform.Rotate(0,look_direction.x/10,0);
         // Speed includes vertical velocity, so falling counts toward max_speed. The body can still

@@ -30,6 +30,11 @@ namespace Tests
             float yaw = body.eulerAngles.y;
             Type("axis Mouse X 5", "wait 0.2", "axis Mouse X 0");
             Assert.InRange((body.eulerAngles.y - yaw + 360) % 360, 4, 6);
+            // Issue 21 (19): with the body turned a quarter, the mouse's Y pitches the head up, without roll.
+            Type("axis Mouse X 90", "wait 0.2", "axis Mouse X 0", "axis Mouse Y 1", "wait 0.2", "axis Mouse Y 0");
+            Transform head = Find<FPS_Controller>().cam;
+            Assert.InRange(head.localEulerAngles.x, 345, 355);
+            Assert.InRange((head.localEulerAngles.z + 180) % 360, 179.99f, 180.01f);
             NoScriptErrors();
         }
 
