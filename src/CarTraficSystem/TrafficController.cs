@@ -70,7 +70,7 @@ namespace CarTraficSystem
 
         private void WhenCarReachedThePoint (PointToCar pointToCar)
         {
-            var connectedPoints = pointToCar.Point.ConnectedPoints;
+            var connectedPoints = pointToCar.Point != null ? pointToCar.Point.ConnectedPoints : null;
 
             if (pointToCar.Point == null || connectedPoints == null || connectedPoints.Length == 0)
             {
