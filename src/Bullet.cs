@@ -27,7 +27,7 @@ public class Bullet : MonoBehaviour
         }
         if (Vector3.Angle(Camera.main.transform.forward, transform.position - Camera.main.transform.position) < 55)
         {
-            GameObject impact = Instantiate(impact_fx.gameObject, col.contacts[0].point - Camera.main.transform.forward * 1, Quaternion.Euler(col.contacts[0].normal));
+            GameObject impact = Instantiate(impact_fx.gameObject, col.contacts[0].point - Camera.main.transform.forward * 1, Quaternion.LookRotation(col.contacts[0].normal));
             impact.GetComponent<ParticleSystem>().Emit(1);
             // Each impact copy emits one particle and is removed after one second.
             Destroy(impact, 1);

@@ -207,6 +207,8 @@ namespace UnityEngine
             return d >= 360f ? 0f : d;
         }
 
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
