@@ -102,11 +102,11 @@ namespace CarTraficSystem
                     continue;
 
                 // Visible cars stay active but leave the set, so they no longer count toward the
-                // cap. Cars the pool refuses are handed to Destroy.
+                // cap. Cars the pool refuses are destroyed, object and all.
                 if (!car.VisibleChecker.Visible && !trafficCarsPool.ReturnToPool(car))
                 {
                     if (car != null)
-                        Destroy(car);
+                        Destroy(car.gameObject);
                 }
                    
             }
