@@ -209,9 +209,9 @@ public class MeshDamage : MonoBehaviour
                         {
                             test[y].transform.position += col.impactForceSum / 500;
                             test[y].transform.eulerAngles += new Vector3(
-                                Random.Range(-1, 1) * (col.impactForceSum.magnitude / 150),
-                                Random.Range(-1, 1) * (col.impactForceSum.magnitude / 150),
-                                Random.Range(-1, 1) * (col.impactForceSum.magnitude / 150));
+                                Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150),
+                                Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150),
+                                Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150));
                         }
                     }
                 }
