@@ -685,12 +685,14 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     }
 
     /// <summary>
-    /// The livery canvas root is a separate scene object and is destroyed with the car.
+    /// The livery canvas root is a separate scene object and is destroyed with the car, and so is
+    /// its render texture.
     /// </summary>
     void OnDestroy()
     {
         if (livery_canvas)
             Destroy(livery_canvas.transform.parent.gameObject);
+        Destroy(render_texture);
     }
 
     /// <summary>
