@@ -179,9 +179,11 @@ public class ControlsManager : MonoBehaviour
 
     IEnumerator StopRumble(float t)
     {
+        // The pad set rumbling is kept, so it is the one stopped even if another became current
+        // or none is during the wait.
+        Gamepad pad = Gamepad.current;
         yield return new WaitForSeconds(t);
-        // Gamepad.current is read again here; if it became null during the wait this throws.
-        Gamepad.current.SetMotorSpeeds(0f, 0f);
+        pad.SetMotorSpeeds(0f, 0f);
     }
 
     /// <summary>
