@@ -202,7 +202,7 @@ namespace Tests
                 Type("wait 8.6");
                 Race race = ui.current_race;
                 Car bot = race.cars.First(c => c.CompareTag("Bot"));
-                // A bot runs both laps first; its finish ends the race for the others' places.
+                // A bot runs both laps first and waits at the line, ahead of the player.
                 Drive(race, bot, () => bot.WaitMode);
                 Drive(race, ui.car, () => ui.ok_button.activeSelf);
                 string screen = Type("show");
