@@ -2420,14 +2420,13 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
         if(stream.IsWriting)
         {
             // The write order must match the read order below exactly: position, rotation, steer,
-            // front rpm, rear rpm, pitch, velocity.
+            // front rpm, rear rpm, pitch.
             stream.SendNext(transform.position);
             stream.SendNext(transform.rotation);
             stream.SendNext(FL.steerAngle);
             stream.SendNext(FL.rpm);
             stream.SendNext(RL.rpm);
             stream.SendNext(RevEngineSound.pitch);
-            stream.SendNext(carRigidBody.velocity);
         }
         else
         {
@@ -2439,10 +2438,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
             target_engine_pitch = (float)stream.ReceiveNext();
             FL.steerAngle = steer_angle;
             FR.steerAngle = steer_angle;
-            // Received position is pushed forward by the message age times the owner's velocity,
-            // to offset network delay; the copy's own kinematic body has none.
+            // Received position is pushed forward by the message age times the local body's
+            // velocity, to offset network delay.
             float latency = Mathf.Abs((float)(PhotonNetwork.Time - info.timestamp));
-            networkPosition += (Vector3)stream.ReceiveNext() * latency;
+            networkPosition += carRigidBody.velocity * latency;
         }
     }
 

@@ -119,7 +119,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // The seven values go out as position, rotation, steer, front rpm, rear rpm, pitch, velocity and come back in that order;
+        // The six values go out as position, rotation, steer, front rpm, rear rpm, pitch and come back in that order;
         // a copy over 15 away snaps to the new place; past 40 from the camera it shows only its LOD, nearer its model.
         [Fact]
         public void Serialize_WriteReadOrderRoundTripsOntoRemoteCopy()
@@ -130,10 +130,10 @@ namespace Tests
             owner.transform.rotation = Quaternion.Euler(0, 30, 0);
             owner.FL.steerAngle = 17;
             object[] data = Write(owner);
-            Assert.Equal(7, data.Length);
+            Assert.Equal(6, data.Length);
             Assert.Equal(owner.transform.position, (Vector3)data[0]);
             Assert.Equal(owner.transform.rotation, (Quaternion)data[1]);
-            Assert.Equal(new object[] { 17f, owner.FL.rpm, owner.RL.rpm, owner.RevEngineSound.pitch, owner.GetComponent<Rigidbody>().velocity }, data.Skip(2));
+            Assert.Equal(new object[] { 17f, owner.FL.rpm, owner.RL.rpm, owner.RevEngineSound.pitch }, data.Skip(2));
             Assert.NotEqual(data[3], data[4]);
             Read(copy, data);
             Assert.Equal(17, copy.FL.steerAngle);
@@ -149,7 +149,7 @@ namespace Tests
             foreach (float z in new[] { 300f, 0f, 300f })
             {
                 Vector3 place = new Vector3(0, 0.5f, z) + owner.transform.position;
-                Read(copy, new object[] { place, Quaternion.identity, 0f, 0f, 0f, 0f, Vector3.zero });
+                Read(copy, new object[] { place, Quaternion.identity, 0f, 0f, 0f, 0f });
                 Type("wait 0.05");
                 Assert.True(Vector3.Distance(place, copy.transform.position) < 0.01f);
                 Assert.Equal(z == 0, copy.Model.gameObject.activeSelf);
