@@ -5,7 +5,7 @@ public class PhotoMode : MonoBehaviour
 {
     [Header("PC")]
     public float sensitivity = 1.8f;
-    public float scrollSpeed = 1f;
+    public float scrollSpeed = 55f;
     public float movementSpeed = 10f;
     public float boostedSpeed = 50f;
     public GameObject UIToHide;
@@ -115,8 +115,8 @@ public class PhotoMode : MonoBehaviour
 
     private void Move()
     {
-        // Scroll moves along the view direction, scrollSpeed units a wheel notch at any frame rate.
-        cameraTransform.Translate(Vector3.forward * Input.mouseScrollDelta.y * scrollSpeed);
+        // Scroll moves along the view direction, scaled by frame time.
+        cameraTransform.Translate(Vector3.forward * Input.mouseScrollDelta.y * Time.deltaTime * scrollSpeed);
 
         deltaPosition = Vector3.zero;
         currentSpeed = movementSpeed;
