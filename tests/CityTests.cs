@@ -58,6 +58,8 @@ namespace Tests
                 PathPoint at = points.Single(p => Flat(p.Position, car.transform.position) < 1);
                 Assert.Same(at.ConnectedPoints[0].transform, car.TargetTransform);
             }
+            // Issue 21 (10): each body takes its random colour in the standard colour property.
+            Assert.All(cars, c => Assert.NotEqual(Color.white, ((MeshRenderer)Build.Get(c, "vehicalMeshRenderer")).materials[0].color));
             Type("wait 1.5");
             foreach (TrafficCar car in cars)
                 Assert.True(Flat(car.transform.position, car.TargetTransform.position) < Flat(start[car], car.TargetTransform.position) - 1);
@@ -82,6 +84,20 @@ namespace Tests
             Assert.InRange(All<TrafficCar>().Length, 1, 8);
             traffic.InstantiateCarInPoint(points[6]);
             Assert.Equal(11, pool.GetComponentsInChildren<TrafficCar>(true).Length);
+            NoScriptErrors();
+        }
+
+        // Issue 21 (15): DestroyPool removes the pooled cars whole, also an active one moved out of the pool's root.
+        [Fact]
+        public void TrafficPool_DestroyPoolRemovesCarsOutsideItsRoot()
+        {
+            OpenCity();
+            GameObject moved = All<TrafficCar>()[0].gameObject;
+            moved.transform.SetParent(null);
+            Find<TrafficCarsPool>().DestroyPool();
+            Type("wait 0.05");
+            Assert.True(moved == null);
+            Assert.Empty(All<TrafficCarWheel>());
             NoScriptErrors();
         }
 

@@ -30,6 +30,11 @@ namespace Tests
             float yaw = body.eulerAngles.y;
             Type("axis Mouse X 5", "wait 0.2", "axis Mouse X 0");
             Assert.InRange((body.eulerAngles.y - yaw + 360) % 360, 4, 6);
+            // Issue 21 (19): with the body turned a quarter, the mouse's Y pitches the head up, without roll.
+            Type("axis Mouse X 90", "wait 0.2", "axis Mouse X 0", "axis Mouse Y 1", "wait 0.2", "axis Mouse Y 0");
+            Transform head = Find<FPS_Controller>().cam;
+            Assert.InRange(head.localEulerAngles.x, 345, 355);
+            Assert.InRange((head.localEulerAngles.z + 180) % 360, 179.99f, 180.01f);
             NoScriptErrors();
         }
 
@@ -69,6 +74,26 @@ namespace Tests
             UnityEngine.Object.Destroy(hinge);
             Type("wait 0.1");
             Assert.Null(spoiler.parent);
+            NoScriptErrors();
+        }
+
+        // Issue 21 (7): props merged under a root away from the origin, turned and scaled, are drawn where they stood.
+        [Fact]
+        public void MeshCombine_MovedTurnedScaledRootDrawsPropsWhereTheyStood()
+        {
+            GameObject props = Build.Obj("Props", null, typeof(MeshFilter), typeof(MeshRenderer));
+            props.transform.position = new Vector3(10, 2, -5);
+            props.transform.rotation = Quaternion.Euler(0, 90, 0);
+            props.transform.localScale = new Vector3(2, 2, 2);
+            GameObject lamp = Build.Obj("Lamp", props.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            lamp.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0, 4, 0) } };
+            lamp.transform.position = new Vector3(20, 0, 30);
+            Vector3[] stood = { lamp.transform.TransformPoint(Vector3.zero), lamp.transform.TransformPoint(new Vector3(0, 4, 0)) };
+            props.AddComponent<Mesh_Combine>();
+            Vector3[] drawn = props.GetComponent<MeshFilter>().mesh.vertices.Select(props.transform.TransformPoint).ToArray();
+            Assert.Equal(2, drawn.Length);
+            for (int i = 0; i < 2; i++)
+                Assert.True(Vector3.Distance(stood[i], drawn[i]) < 0.001f);
             NoScriptErrors();
         }
 

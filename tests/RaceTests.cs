@@ -205,8 +205,8 @@ namespace Tests
                 Type("wait 8.6");
                 Race race = ui.current_race;
                 Car bot = race.cars.First(c => c.CompareTag("Bot"));
-                // A bot runs both laps first; its finish ends the race for the others' places.
-                Drive(race, bot, () => race.finished);
+                // A bot runs both laps first and waits at the line, ahead of the player.
+                Drive(race, bot, () => bot.WaitMode);
                 Drive(race, ui.car, () => ui.ok_button.activeSelf);
                 string screen = Type("show");
                 Assert.Equal("YOU LOSE", Shown(screen, "RaceTitle"));
@@ -234,6 +234,34 @@ namespace Tests
             Type("click TryAgain", "wait 8.6", "click Pause", "click FinishEvent", "click Continue", "wait 0.5");
             Assert.False(ui.finishEventButton.activeSelf);
             Assert.False(ui.restartEventButton.activeSelf);
+            NoScriptErrors();
+        }
+
+        // Issue 21 (16): a bot's finish stops only that bot; the clock and places run on, and the bot stays ahead
+        // of a player who reaches the line after it, even one nearer the line than the stopped bot.
+        [Fact]
+        public void Race_ABotFinishingFirstLeavesTheClockAndPlacesRunning()
+        {
+            SavedEvents(1);
+            Gameplay_UI ui = EnterCity(false);
+            Type("click StartRace", "wait 8.6");
+            Race race = ui.current_race;
+            Car bot = race.cars.First(c => c.CompareTag("Bot"));
+            Drive(race, bot, () => bot.WaitMode);
+            float botTime = race.race_time;
+            Drive(race, ui.car, () => ui.car.lap == 2 && ui.car.checkpoint == race.checkpoints.childCount - 1);
+            // The bot stopped 16 m past the line; the player comes up to 12 m before it, short of the 10 m finish.
+            Vector3 line = race.checkpoints.GetChild(ui.car.checkpoint).position;
+            bot.transform.position = new Vector3(line.x, bot.transform.position.y, line.z + 16);
+            ui.car.transform.position = new Vector3(line.x, ui.car.transform.position.y, line.z - 12);
+            Type("wait 1");
+            Assert.True(race.race_time > botTime + 1);
+            Assert.Equal("2/4", Shown(Type("show"), "Place"));
+            Drive(race, ui.car, () => ui.ok_button.activeSelf);
+            string screen = Type("show");
+            Assert.Equal("YOU LOSE", Shown(screen, "RaceTitle"));
+            Assert.Equal(ui.time_to_string(race.race_time), Shown(screen, "TotalTime"));
+            Assert.True(race.race_time > botTime + 1);
             NoScriptErrors();
         }
 
@@ -336,6 +364,34 @@ namespace Tests
             finally
             {
                 third.TimeInSeconds = seconds;
+                Assets.Levels.LevelIsOnNow = false;
+                Assets.Levels.PlayerWonCurrentLevel = false;
+            }
+        }
+
+        // Issue 21 (6): the target reached in the clock's last second wins when the clock runs out.
+        [Fact]
+        public void LevelMode_TheScoreTargetReachedInTheLastSecondWins()
+        {
+            Level second = Assets.Levels.Levels[1];
+            int seconds = second.TimeInSeconds;
+            try
+            {
+                ObscuredPrefs.SetInt("lastOpenLevel", 1); // level 2: 4000 points
+                second.TimeInSeconds = 2;
+                Load("menu");
+                Type("click OpenLevels", "click PlayLevel", "wait 7.3");
+                Assert.Equal(1, Find<GameLevelContorller>().SecondsToEndLevel);
+                Find<Gameplay_UI>().total_drift_score = 4000;
+                Type("wait 1");
+                string screen = Type("show");
+                Assert.Equal("LEVEL COMPLETE", Shown(screen, "LevelWinTitle"));
+                Assert.Null(Shown(screen, "LevelLoseTitle"));
+                NoScriptErrors();
+            }
+            finally
+            {
+                second.TimeInSeconds = seconds;
                 Assets.Levels.LevelIsOnNow = false;
                 Assets.Levels.PlayerWonCurrentLevel = false;
             }
