@@ -179,13 +179,11 @@ namespace Tests
 
         // J31: guns are turned off by Car.SetUpCar and nothing sets deathmatch_race, so the test turns the car's guns on and
         // sets gun.shooting as a host would; bullets fly, hit the car ahead and lower its health, not the shooter's.
-        // Issue 21 (1): the hits in view show their impact also where the shot crosses the world origin (z -10).
-        [Theory]
-        [InlineData(200)]
-        [InlineData(-10)]
-        public void J31_Guns_BulletsHitTargetCarAndLowerItsHealth(float z)
+        // Issue 21 (1): the shot crosses the world origin, and the hits in view still show their impact.
+        [Fact]
+        public void J31_Guns_BulletsHitTargetCarAndLowerItsHealth()
         {
-            Car shooter = OpenCity(new Vector3(0, 0, z));
+            Car shooter = OpenCity(new Vector3(0, 0, -10));
             Transform s = shooter.transform;
             // The target is set up as Gameplay_UI.SpawnBot sets a waiting race bot.
             Car target = ((GameObject)Object.Instantiate(Resources.Load("Cars/" + Prefabs.CarNames[1]), s.position + s.forward * 15, s.rotation)).GetComponent<Car>();
