@@ -55,7 +55,7 @@ namespace Example
             menu.bank_text = B.Text("Bank", c);
             menu.boxes = new List<Box> { new Box(BoxType.Big, Assets.BigBoxPrizes(), 3) };
 
-            // J6: play, shop (with the store's coin purchase), mystery-box list, car market.
+            // Play, shop (with the store's coin purchase), mystery-box list, car market.
             B.Button("GoSingle", c, menu.GoSingle);
             B.Button("GoIAP", c, menu.GoIAP);
             menu.iap_panel = B.Panel("IAPPanel", c, false);
@@ -90,14 +90,14 @@ namespace Example
             BuildPaint(c, menu);
             BuildSingleplayer(c);
 
-            // J17: the vinyl button's icon cycles through the logos.
+            // The vinyl button's icon cycles through the logos.
             Vinyls_Button vinylsButton = B.Add<Vinyls_Button>("Vinyls_Button", c);
             vinylsButton.icon = B.Add<Image>("VinylsIcon", vinylsButton.transform);
 
             root.SetActive(true);
         }
 
-        /// <summary>J10: fuel count, low-fuel popup and its reward button.</summary>
+        /// <summary>Fuel count, low-fuel popup and its reward button.</summary>
         static FuelSystem BuildFuel(Transform c)
         {
             FuelSystem fuel = B.Add<FuelSystem>("Fuel", c);
@@ -113,7 +113,7 @@ namespace Example
             return fuel;
         }
 
-        /// <summary>J8: the daily reward panel with seven day cells, its scroll and the skipped-day popup.</summary>
+        /// <summary>The daily reward panel with seven day cells, its scroll and the skipped-day popup.</summary>
         static void BuildDailyReward(Transform c, Menu menu)
         {
             DailyRewardController daily = B.Add<DailyRewardController>("DailyReward", c);
@@ -190,7 +190,7 @@ namespace Example
             return cell;
         }
 
-        /// <summary>J9: the sale system, its popup every third menu load and the sale indicator.</summary>
+        /// <summary>The sale system, its popup every third menu load and the sale indicator.</summary>
         static void BuildCarSale(Transform c, Menu menu)
         {
             CarSaleSystem sales = B.Add<CarSaleSystem>("CarSaleSystem", c);
@@ -217,7 +217,7 @@ namespace Example
             B.Text("SaleBadge", indicator.transform, "SALE");
         }
 
-        /// <summary>J12: the level picker (cells from the level cell prefab) and its panel.</summary>
+        /// <summary>The level picker (cells from the level cell prefab) and its panel.</summary>
         static MenuLevelController BuildLevels(Transform c, Menu menu)
         {
             MenuLevelController levels = B.Add<MenuLevelController>("MenuLevelController", c);
@@ -286,7 +286,7 @@ namespace Example
             return cell;
         }
 
-        /// <summary>J13: the box purchase request popup with its prize strip.</summary>
+        /// <summary>The box purchase request popup with its prize strip.</summary>
         static void BuildBoxPurchase(Transform c, Menu menu)
         {
             BoxPurchasePopupController box = B.Add<BoxPurchasePopupController>("BoxPurchase", c);
@@ -324,7 +324,7 @@ namespace Example
         }
 
         /// <summary>
-        /// J14: the mystery box (box, endless prize strip, flash, won prize), shown when a box is
+        /// The mystery box (box, endless prize strip, flash, won prize), shown when a box is
         /// opened, and the "OpenBox" entry in the mystery-box list.
         /// </summary>
         static void BuildMisteryBox(Transform c, Menu menu)
@@ -373,7 +373,7 @@ namespace Example
             });
         }
 
-        /// <summary>J15: the colour picker (palette, hue slider, indicator) with the car paint controller.</summary>
+        /// <summary>The colour picker (palette, hue slider, indicator) with the car paint controller.</summary>
         static void BuildPaint(Transform c, Menu menu)
         {
             GameObject go = B.Obj("Paint", c);
@@ -397,7 +397,7 @@ namespace Example
             B.Button("ResetVinylColor", go.transform, menu.ResetVinylColor);
         }
 
-        /// <summary>J16: single-player progress: open-world events and levels.</summary>
+        /// <summary>Single-player progress: open-world events and levels.</summary>
         static void BuildSingleplayer(Transform c)
         {
             SingleplayerSubmenuUI sp = B.Add<SingleplayerSubmenuUI>("SingleplayerSubmenu", c);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J18–J20 in open_city: the player's car and its saved looks, driving, drift score.</summary>
+    /// <summary>In open_city: the player's car and its saved looks, driving, drift score.</summary>
     public class CarTests : GameTest
     {
         /// <summary>The menu gives the first car (CAR_0) and GoSingle loads the city, which spawns it.</summary>
@@ -23,7 +23,7 @@ namespace Tests
             return screen.Split('\n').First(l => l.StartsWith(name + ": ")).Substring(name.Length + 2);
         }
 
-        // Issue 4: rim 1 shown, mounts moved outward by the 0.05 spacer, collider radius 0.4, red rim.
+        // Rim 1 shown, mounts moved outward by the 0.05 spacer, collider radius 0.4, red rim.
         static void AssertFrontWheels(Car car)
         {
             foreach (string side in new[] { "FL", "FR" })
@@ -40,7 +40,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_PlayerCar_SpawnsWithSavedWheelsAndVinylsAndAReceivedCopyShowsThem()
+        public void PlayerCar_SpawnsWithSavedWheelsAndVinylsAndAReceivedCopyShowsThem()
         {
             Load("menu");
             const string car = "CAR_0";
@@ -50,7 +50,7 @@ namespace Tests
             ObscuredPrefs.SetFloat(car + "FrontSpacer", 0.05f);
             ObscuredPrefs.SetVector3(car + "FrontWheelColor", new Vector3(1, 0, 0));
             ObscuredPrefs.SetVector3(car + "BodyColor", new Vector3(0.2f, 0.4f, 0.6f));
-            // Issue 8 (3): vinyls in slots 0 and 5, so the slot number runs past the two loaded.
+            // Vinyls in slots 0 and 5, so the slot number runs past the two loaded.
             foreach (int slot in new[] { 0, 5 })
             {
                 ObscuredPrefs.SetString(car + "VinylCategory" + slot, "logos");
@@ -72,7 +72,7 @@ namespace Tests
             Assert.Equal(2, player.livery_canvas.transform.Find("vinyls").childCount);
             NoScriptErrors();
 
-            // car_data as SendCarData sends it, applied by another car (issue 3: colours go through
+            // car_data as SendCarData sends it, applied by another car (colours go through
             // Encode, JsonUtility and Decode; the copy's own factory rim is 0, grey, radius 0.35).
             Car copy = ((GameObject)Object.Instantiate(Resources.Load("Cars/Roadster"))).GetComponent<Car>();
             copy.name = "Remote";
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_Driving_UpArrowRaisesSpeedAndGearAndDownArrowSlows()
+        public void Driving_UpArrowRaisesSpeedAndGearAndDownArrowSlows()
         {
             Car car = EnterCity();
             Vector3 start = car.transform.position;
@@ -150,7 +150,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_DriftScore_DriftModeScoresSlidesAndPaysATenthToTheBank()
+        public void DriftScore_DriftModeScoresSlidesAndPaysATenthToTheBank()
         {
             ObscuredPrefs.SetString("CAR_0", "Roadster");
             ObscuredPrefs.SetVector3("car_pos", new Vector3(0, 0.5f, -100)); // clear of the traffic loop

@@ -44,9 +44,9 @@ namespace Tests
 
     public class CityTests : CityTest
     {
-        // J25: the Pathfinder around the camera spawns a pooled car on each path point; each drives to the point it connects to.
+        // The Pathfinder around the camera spawns a pooled car on each path point; each drives to the point it connects to.
         [Fact]
-        public void J25_Traffic_CarsSpawnAtPathPointsAndDrive()
+        public void Traffic_CarsSpawnAtPathPointsAndDrive()
         {
             OpenCity();
             PathPoint[] points = Find<Path>().PathPoints;
@@ -58,7 +58,7 @@ namespace Tests
                 PathPoint at = points.Single(p => Flat(p.Position, car.transform.position) < 1);
                 Assert.Same(at.ConnectedPoints[0].transform, car.TargetTransform);
             }
-            // Issue 21 (10): each body takes its random colour in the standard colour property.
+            // Each body takes its random colour in the standard colour property.
             Assert.All(cars, c => Assert.NotEqual(Color.white, ((MeshRenderer)Build.Get(c, "vehicalMeshRenderer")).materials[0].color));
             Type("wait 1.5");
             foreach (TrafficCar car in cars)
@@ -87,7 +87,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // Issue 21 (15): DestroyPool removes the pooled cars whole, also an active one moved out of the pool's root.
+        // DestroyPool removes the pooled cars whole, also an active one moved out of the pool's root.
         [Fact]
         public void TrafficPool_DestroyPoolRemovesCarsOutsideItsRoot()
         {
@@ -154,9 +154,9 @@ namespace Tests
             Type("wait 0.05");
         }
 
-        // J26: flying cars appear around the player at 10-40 high, their visuals detached, and fly on at that height.
+        // Flying cars appear around the player at 10-40 high, their visuals detached, and fly on at that height.
         [Fact]
-        public void J26_SkyTraffic_FlyingCarsSpawnAroundPlayerAndFly()
+        public void SkyTraffic_FlyingCarsSpawnAroundPlayerAndFly()
         {
             Car player = OpenCity();
             SkyCar[] sky = All<SkyCar>();
@@ -201,9 +201,9 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // J27: photo mode hides the HUD and frees the camera: W flies forward, B brings it back, Escape leaves.
+        // Photo mode hides the HUD and frees the camera: W flies forward, B brings it back, Escape leaves.
         [Fact]
-        public void J27_PhotoMode_FreeCameraMovesRestoresAndExits()
+        public void PhotoMode_FreeCameraMovesRestoresAndExits()
         {
             Car car = OpenCity();
             Transform cam = Camera.main.transform;
@@ -253,9 +253,9 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // J28: Pause shows the bank and hides the HUD, Continue resumes, Escape pauses again, BackToMenu loads the menu.
+        // Pause shows the bank and hides the HUD, Continue resumes, Escape pauses again, BackToMenu loads the menu.
         [Fact]
-        public void J28_Pause_ShowsBankContinuesAndGoesBackToMenu()
+        public void Pause_ShowsBankContinuesAndGoesBackToMenu()
         {
             ObscuredPrefs.SetInt("Bank", 12345);
             OpenCity();

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J32 scene helpers. GizmoPathVizualizer has no test: it only draws editor gizmos, which the stand-in drops.
+    // Scene helpers. GizmoPathVizualizer has no test: it only draws editor gizmos, which the stand-in drops.
     public class HelperTests : CityTest
     {
         // CustomSky keeps over the camera at its own height; FPS_Controller walks the free body with the Vertical axis and turns it with the mouse.
@@ -30,7 +30,7 @@ namespace Tests
             float yaw = body.eulerAngles.y;
             Type("axis Mouse X 5", "wait 0.2", "axis Mouse X 0");
             Assert.InRange((body.eulerAngles.y - yaw + 360) % 360, 4, 6);
-            // Issue 21 (19): with the body turned a quarter, the mouse's Y pitches the head up, without roll.
+            // With the body turned a quarter, the mouse's Y pitches the head up, without roll.
             Type("axis Mouse X 90", "wait 0.2", "axis Mouse X 0", "axis Mouse Y 1", "wait 0.2", "axis Mouse Y 0");
             Transform head = Find<FPS_Controller>().cam;
             Assert.InRange(head.localEulerAngles.x, 345, 355);
@@ -77,7 +77,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // Issue 21 (7): props merged under a root away from the origin, turned and scaled, are drawn where they stood.
+        // Props merged under a root away from the origin, turned and scaled, are drawn where they stood.
         [Fact]
         public void MeshCombine_MovedTurnedScaledRootDrawsPropsWhereTheyStood()
         {

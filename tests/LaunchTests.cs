@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J1–J5: the launch scene and the global manager it creates.</summary>
+    /// <summary>The launch scene and the global manager it creates.</summary>
     public class LaunchTests : GameTest
     {
         static void WithEnv(string name, string value, Action body)
@@ -20,7 +20,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_Loading_ShowsGamepadAndLoadsGarageWithOneGlobalManager()
+        public void Loading_ShowsGamepadAndLoadsGarageWithOneGlobalManager()
         {
             WithEnv("GAME_GAMEPAD", "Pad X", () =>
             {
@@ -39,7 +39,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_Steam_StoresPersonaNameAndWelcomes()
+        public void Steam_StoresPersonaNameAndWelcomes()
         {
             WithEnv("GAME_STEAM_NAME", "Kenta", () =>
             {
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_Controls_DefaultBindingsReachGarageCarAndGamepadRumbles()
+        public void Controls_DefaultBindingsReachGarageCarAndGamepadRumbles()
         {
             WithEnv("GAME_GAMEPAD", "Pad X", () =>
             {
@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_Quality_FirstRunDefaultsWrittenAndApplied()
+        public void Quality_FirstRunDefaultsWrittenAndApplied()
         {
             var asset = (UniversalRenderPipelineAsset)GraphicsSettings.renderPipelineAsset;
             asset.renderScale = 0.7f;
@@ -125,7 +125,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_PlayerLevel_NewPlayerAtLevelOneGainsExp()
+        public void PlayerLevel_NewPlayerAtLevelOneGainsExp()
         {
             Load("launch");
             LevelManager lm = Find<LevelManager>();

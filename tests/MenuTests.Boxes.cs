@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J9 car sale, J13 box purchase popup, J14 mystery box.</summary>
+    /// <summary>Car sale, box purchase popup, mystery box.</summary>
     public partial class MenuTests
     {
         static long NowSeconds => FakeTimer.NowTimeInSeconds();
@@ -20,7 +20,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_CarSale_PopupOnThirdLoadNamesSaleCarAndOpensMarket()
+        public void CarSale_PopupOnThirdLoadNamesSaleCarAndOpensMarket()
         {
             SalePeriod(3600, 1);
             Load("menu");
@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_BoxPurchasePopup_EveryThirdLoadShowsBigBoxPrizes()
+        public void BoxPurchasePopup_EveryThirdLoadShowsBigBoxPrizes()
         {
             Load("menu");
             Reload();
@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_MisteryBox_ThreeAttemptsWinDistinctPrizesAppliedThenCloses()
+        public void MisteryBox_ThreeAttemptsWinDistinctPrizesAppliedThenCloses()
         {
             Load("menu");
             Type("click OpenMisteryBoxPanel", "click OpenBox");

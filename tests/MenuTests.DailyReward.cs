@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J8: the daily reward panel, its states and day change, and issue 8's mends 1 and 2.</summary>
+    /// <summary>The daily reward panel, its states and day change.</summary>
     public partial class MenuTests
     {
         /// <summary>A saved daily-reward progress: day index, its state, and minutes since the reward was taken.</summary>
@@ -18,7 +18,7 @@ namespace Tests
         static string Day => Text("DailyRewardDay");
 
         [Fact]
-        public void J8_DailyReward_GetReward_AddsCoinsToBank()
+        public void DailyReward_GetReward_AddsCoinsToBank()
         {
             Load("menu");
             Assert.True(Shown("DailyRewardPanel"));

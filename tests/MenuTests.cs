@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J6–J17: the garage menu scene (split over MenuTests*.cs by topic).</summary>
+    /// <summary>The garage menu scene (split over MenuTests*.cs by topic).</summary>
     public partial class MenuTests : GameTest
     {
         public MenuTests()
@@ -47,7 +47,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_Garage_ShowsBankCarShopMarketAndGoSingleSpendsFuel()
+        public void Garage_ShowsBankCarShopMarketAndGoSingleSpendsFuel()
         {
             Load("menu");
             Assert.Equal("0 C", Text("Bank"));
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_Prizes_EachBigBoxPrizeLandsOnTheKeysTheCarReads()
+        public void Prizes_EachBigBoxPrizeLandsOnTheKeysTheCarReads()
         {
             Load("menu");
             Menu menu = Find<Menu>();
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_Fuel_ShowsCountPopupAndRewardClosesItAtCap()
+        public void Fuel_ShowsCountPopupAndRewardClosesItAtCap()
         {
             ObscuredPrefs.SetInt("fuelCount", 9);
             ObscuredPrefs.SetLong("lastZeroFuelTime", NowMinutes);
@@ -160,7 +160,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_OfferCountdown_StartsADayAheadAndRedrawsEachSecond()
+        public void OfferCountdown_StartsADayAheadAndRedrawsEachSecond()
         {
             Load("menu");
             Assert.Matches(@"^(2 day 0 hours 00:00|1 day 23 hours 59:5\d)$", Text("OfferTime"));
@@ -171,7 +171,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_LevelPicker_BrowsesLocksAndPlaysOpenLevel()
+        public void LevelPicker_BrowsesLocksAndPlaysOpenLevel()
         {
             Load("menu");
             Type("click OpenLevels");
@@ -230,7 +230,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_Paint_PalettePickSavesCarColourAndVinylColour()
+        public void Paint_PalettePickSavesCarColourAndVinylColour()
         {
             Load("menu");
             Type("slide HueSlider 0.5", "mouse 1050 390", "press Mouse0");
@@ -253,7 +253,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_SingleplayerProgress_ShowsEventAndLevelShares()
+        public void SingleplayerProgress_ShowsEventAndLevelShares()
         {
             for (int i = 0; i < 100; i++)
                 ObscuredPrefs.SetInt("Event" + (i * 4) + "Passed", 1);
@@ -265,7 +265,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_VinylButton_CyclesThroughLogos()
+        public void VinylButton_CyclesThroughLogos()
         {
             Load("menu");
             Image icon = Program.Find<Image>("VinylsIcon");

@@ -23,9 +23,9 @@ namespace Tests
 
         static string[] ChatLines() => Program.Find<Text>("ChatLog").text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
 
-        // J29: in a room the chat greets the player, sends the typed line and clears the field; HideChat folds it away.
+        // In a room the chat greets the player, sends the typed line and clears the field; HideChat folds it away.
         [Fact]
-        public void J29_Chat_JoinMessageSendAndHide()
+        public void Chat_JoinMessageSendAndHide()
         {
             OpenRoom("Ann");
             Assert.Contains("ChatLog: Ann has joined!", Type("show"));
@@ -98,9 +98,9 @@ namespace Tests
             copy.OnPhotonSerializeView(new PhotonStream(false, data), new PhotonMessageInfo(PhotonNetwork.LocalPlayer, PhotonNetwork.Time, copy.photonView));
         }
 
-        // J30: the joining second player's copy of the car is a kinematic NetPlayer that follows, shows the name and dies with it.
+        // The joining second player's copy of the car is a kinematic NetPlayer that follows, shows the name and dies with it.
         [Fact]
-        public void J30_OnlineSync_SecondPlayersCopyFollowsOwnerShowsNameAndDies()
+        public void OnlineSync_SecondPlayersCopyFollowsOwnerShowsNameAndDies()
         {
             Car owner = OpenRoom("Ann", true);
             Type("wait 1");
@@ -172,16 +172,16 @@ namespace Tests
             Transform spoiler = copy.customize_parts.First(p => p.name == "Spoiler");
             Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => spoiler.GetChild(i).gameObject.activeSelf));
             Assert.Equal(new Color(1, 0, 0), copy.livery_canvas.transform.Find("color").GetComponent<Image>().color);
-            // Issue 21 (17): the copy set up at its start draws the received look on that same livery; one each.
+            // The copy set up at its start draws the received look on that same livery; one each.
             Assert.Equal(2, All<Transform>().Count(t => t.name == "LiveryCanvas(Clone)"));
             NoScriptErrors();
         }
 
-        // J31: guns are turned off by Car.SetUpCar and nothing sets deathmatch_race, so the test turns the car's guns on and
+        // Guns are turned off by Car.SetUpCar and nothing sets deathmatch_race, so the test turns the car's guns on and
         // sets gun.shooting as a host would; bullets fly, hit the car ahead and lower its health, not the shooter's.
-        // Issue 21 (1): the shot crosses the world origin, and the hits in view still show their impact.
+        // The shot crosses the world origin, and the hits in view still show their impact.
         [Fact]
-        public void J31_Guns_BulletsHitTargetCarAndLowerItsHealth()
+        public void Guns_BulletsHitTargetCarAndLowerItsHealth()
         {
             Car shooter = OpenCity(new Vector3(0, 0, -10));
             Transform s = shooter.transform;

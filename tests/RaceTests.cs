@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J21–J24 in open_city: map events, races, the boss race, level mode.</summary>
+    /// <summary>In open_city: map events, races, the boss race, level mode.</summary>
     public class RaceTests : GameTest
     {
         /// <summary>
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_MapEvents_ShownOnTheMinimapAndTheBigMapTeleportsToOne()
+        public void MapEvents_ShownOnTheMinimapAndTheBigMapTeleportsToOne()
         {
             Gameplay_UI ui = EnterCity(false);
             Vector3 start = ui.car.transform.position;
@@ -133,7 +133,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_Race_AtAnEventCountsDownAndAWinPaysRewardExpAndListsTheFinish()
+        public void Race_AtAnEventCountsDownAndAWinPaysRewardExpAndListsTheFinish()
         {
             SavedEvents(0);
             Gameplay_UI ui = EnterCity(true);
@@ -237,7 +237,7 @@ namespace Tests
             NoScriptErrors();
         }
 
-        // Issue 21 (16): a bot's finish stops only that bot; the clock and places run on, and the bot stays ahead
+        // A bot's finish stops only that bot; the clock and places run on, and the bot stays ahead
         // of a player who reaches the line after it, even one nearer the line than the stopped bot.
         [Fact]
         public void Race_ABotFinishingFirstLeavesTheClockAndPlacesRunning()
@@ -266,7 +266,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_BossRace_AfterFiveWinsIsTheOnlyEventAndWinningItLevelsUp()
+        public void BossRace_AfterFiveWinsIsTheOnlyEventAndWinningItLevelsUp()
         {
             SavedEvents(0);
             ObscuredPrefs.SetInt("AVAILABLE_RACES_QTY", 5);
@@ -290,7 +290,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_LevelMode_TutorialCountdownThenTheClockAndScoreTarget()
+        public void LevelMode_TutorialCountdownThenTheClockAndScoreTarget()
         {
             try
             {
@@ -369,7 +369,7 @@ namespace Tests
             }
         }
 
-        // Issue 21 (6): the target reached in the clock's last second wins when the clock runs out.
+        // The target reached in the clock's last second wins when the clock runs out.
         [Fact]
         public void LevelMode_TheScoreTargetReachedInTheLastSecondWins()
         {
