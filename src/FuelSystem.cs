@@ -171,7 +171,7 @@ public class FuelSystem : MonoBehaviour
 
         // A negative difference means the clock moved back; the mark is reset then so refills
         // resume from now.
-        if (timeDiff >= INTERVAL_IN_MINUTES || (timeDiff < 0 && FuelCount < 10))
+        if (timeDiff >= INTERVAL_IN_MINUTES || (timeDiff < 0 && FuelCount < MAX_FREE_FUEL_VALUE))
         {
             // Whole intervals only; 47 minutes at 15 adds 3 units, capped at MAX_FREE_FUEL_VALUE.
             int newFuelValue = FuelCount + (int)(Math.Max(timeDiff, 0) / INTERVAL_IN_MINUTES);
@@ -197,7 +197,7 @@ public class FuelSystem : MonoBehaviour
             }
             else
             {
-                var dateTime = DateTime.Now.AddMinutes(15 - (double)timeDiff);
+                var dateTime = DateTime.Now.AddMinutes(INTERVAL_IN_MINUTES - (double)timeDiff);
             }
         }
     }
