@@ -193,7 +193,7 @@ public class FuelSystem : MonoBehaviour
                 var lastMinute = (MAX_FREE_FUEL_VALUE - FuelCount) * INTERVAL_IN_MINUTES 
                                     + INTERVAL_IN_MINUTES - timeDiff;
                 
-                var dateTime = DateTime.Now.AddMinutes((double) lastMinute);
+                var dateTime = DateTime.Now.AddMinutes(lastMinute);
             }
             else
             {
