@@ -37,13 +37,13 @@ namespace DailyReward
 
         private void RecalculateSizeOfCells()
         {
-            var result = contentWidth * sizeFactor;
+            var scalingZone = contentWidth * sizeFactor;
             
             foreach (var cell in cells)
             {
                 // Scale is 1 when the cell sits at the viewport centre and falls linearly to 0 at
                 // a distance of contentWidth * sizeFactor.
-                var scale = 1 - Mathf.Clamp01(Mathf.Abs(((-contentRectTransform.anchoredPosition.x) - cell.CellRectTransform.anchoredPosition.x + halfOfViewport) / result));
+                var scale = 1 - Mathf.Clamp01(Mathf.Abs(((-contentRectTransform.anchoredPosition.x) - cell.CellRectTransform.anchoredPosition.x + halfOfViewport) / scalingZone));
                 cell.SizePanelRectTransform.localScale = new Vector3(scale, scale, scale);
             }
         }
