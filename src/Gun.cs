@@ -24,7 +24,7 @@ public class Gun : MonoBehaviour {
 	void Shot(){
 		fire_fx.Emit(1);
         
-            GameObject broll  = Instantiate(bullet, bullet_spawn.position, bullet_spawn.rotation) as GameObject;
+            GameObject broll  = Instantiate(bullet, bullet_spawn.position, bullet_spawn.rotation);
             Destroy(broll, 2f);
             // Each spawned bullet deals half the prefab's damage.
             broll.GetComponent<Bullet>().damage = broll.GetComponent<Bullet>().damage/2;
