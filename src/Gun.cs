@@ -24,11 +24,11 @@ public class Gun : MonoBehaviour {
 	void Shot(){
 		fire_fx.Emit(1);
         
-            GameObject broll  = Instantiate(bullet, bullet_spawn.position, bullet_spawn.rotation);
-            Destroy(broll, 2f);
+            GameObject firedBullet  = Instantiate(bullet, bullet_spawn.position, bullet_spawn.rotation);
+            Destroy(firedBullet, 2f);
             // Each spawned bullet deals half the prefab's damage.
-            broll.GetComponent<Bullet>().damage = broll.GetComponent<Bullet>().damage/2;
-            broll.GetComponent<Rigidbody> ().AddForce (broll.transform.forward * 200,ForceMode.Impulse);
+            firedBullet.GetComponent<Bullet>().damage = firedBullet.GetComponent<Bullet>().damage/2;
+            firedBullet.GetComponent<Rigidbody> ().AddForce (firedBullet.transform.forward * 200,ForceMode.Impulse);
 		
 	
 	}
