@@ -196,19 +196,19 @@ public class MeshDamage : MonoBehaviour
                         }
                     }
 
-                    GameObject[] test = new GameObject[4]
+                    GameObject[] wheelRoots = new GameObject[4]
                     {
                         car.FL.transform.parent.gameObject, car.FR.transform.parent.gameObject,
                         car.RL.transform.parent.gameObject, car.RR.transform.parent.gameObject
                     };
-                    for (int y = 0; y < test.Length; y++)
+                    for (int y = 0; y < wheelRoots.Length; y++)
                     {
                         // Wheel roots within 0.6 of the contact are shifted and tilted by the
                         // impact.
-                        if (Vector3.Distance(test[y].transform.position, col.contacts[i].point) < 0.6f)
+                        if (Vector3.Distance(wheelRoots[y].transform.position, col.contacts[i].point) < 0.6f)
                         {
-                            test[y].transform.position += col.impactForceSum / 500;
-                            test[y].transform.eulerAngles += new Vector3(
+                            wheelRoots[y].transform.position += col.impactForceSum / 500;
+                            wheelRoots[y].transform.eulerAngles += new Vector3(
                                 Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150),
                                 Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150),
                                 Random.Range(-1f, 1f) * (col.impactForceSum.magnitude / 150));
