@@ -20,7 +20,7 @@ public class CAM : MonoBehaviour
 
     public Rigidbody car_rigid;
 
-    GameObject CAMCAM;
+    GameObject camTarget;
 
     public float drift_angle; public float dist_offset;
     public float cam_shake;
@@ -32,14 +32,14 @@ public class CAM : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (CAMCAM == null)
+        if (camTarget == null)
         {
-            CAMCAM = GameObject.FindGameObjectWithTag("CAM");
+            camTarget = GameObject.FindGameObjectWithTag("CAM");
         }
 
-        if (CAMCAM != null && car == null)
+        if (camTarget != null && car == null)
         {
-            car = CAMCAM.transform;
+            car = camTarget.transform;
         }
 
         // The Car and Rigidbody sit two levels above the target; this throws until the CAM-tagged
