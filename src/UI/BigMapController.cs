@@ -109,13 +109,13 @@ namespace UI
 					// doesn't jump.
 					if (throwOff)
 					{
-						prevTouchDistance = (float)newTouchDistance;
+						prevTouchDistance = newTouchDistance;
 						prevVector = newVector;
 						throwOff = false;
 						continue;
 					}
                     
-					var deltaDistance = (float)newTouchDistance - prevTouchDistance;
+					var deltaDistance = newTouchDistance - prevTouchDistance;
 					// The sign of the cross product's z gives the direction of the twist, and
 					// Vector2.Angle gives its size in degrees, from 0 to 180.
 					var deltaAngle = Mathf.Sign(Vector3.Cross(newVector, prevVector).z) * Vector2.Angle(prevVector, newVector);
@@ -133,7 +133,7 @@ namespace UI
 						var resultScale = new Vector3(targetScale, targetScale, targetScale);
 						mapRectTransform.localScale = resultScale;
 					}
-					prevTouchDistance = (float)newTouchDistance;
+					prevTouchDistance = newTouchDistance;
 					prevVector = newVector;
 				}
 				else
