@@ -67,8 +67,7 @@ namespace UI
 		private void MoveMap(bool toggle)
 		{
 			var parent = toggle ? bigmapParent : minimapParent;
-			var newParent = parent;
-			mapRectTransform.SetParent(newParent);
+			mapRectTransform.SetParent(parent);
 			// With zero anchoredPosition and sizeDelta, the map sits at its anchors in the new
 			// parent and fills exactly the area they span.
 			mapRectTransform.anchoredPosition = new Vector2(0, 0);
