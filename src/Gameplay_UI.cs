@@ -771,8 +771,7 @@ public class Gameplay_UI : MonoBehaviour
         System.TimeSpan t = System.TimeSpan.FromSeconds(val);
         // The third field is milliseconds. D2 is a minimum width, so values up to 999 show three
         // digits.
-        string time = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds);
-        return time;
+        return string.Format("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds);
     }
 
     public void Players()
