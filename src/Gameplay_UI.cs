@@ -547,22 +547,22 @@ public class Gameplay_UI : MonoBehaviour
 
     void SpawnBot(Transform spawn,Transform path, int index)
     {
-        int bot = Random.Range(0, cars.Length);
-        Car bots = ((GameObject)Instantiate(Resources.Load("Cars/" + cars[bot]
+        int car_index = Random.Range(0, cars.Length);
+        Car bot = ((GameObject)Instantiate(Resources.Load("Cars/" + cars[car_index]
             ), spawn.position, spawn.rotation)).GetComponent<Car>();
-        bots.AI = true;
-        bots.tag = "Bot";
-        bots.aggressive_factor = Random.Range(0.2f, 0.5f);
-        bots.WaitMode = true;
+        bot.AI = true;
+        bot.tag = "Bot";
+        bot.aggressive_factor = Random.Range(0.2f, 0.5f);
+        bot.WaitMode = true;
         // Bot power is the player's SHP + THP times 0.96 to 1.15. For example, 300 + 100 gives 384
         // to 460.
-        bots.SHP = (int)((car.SHP + car.THP) * Random.Range(0.96f, 1.15f));
+        bot.SHP = (int)((car.SHP + car.THP) * Random.Range(0.96f, 1.15f));
         if (path)
         { 
-            bots.ai_path = path;
+            bot.ai_path = path;
         }
         
-        this.bots [index] = bots.transform;
+        this.bots [index] = bot.transform;
     }
 
     void FixedUpdate()
