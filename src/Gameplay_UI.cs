@@ -894,9 +894,9 @@ public class Gameplay_UI : MonoBehaviour
                 {
                     if (BigMapMode || Vector3.Distance(car.transform.position, events[i].transform.position) < far_distance)
                     {
-                        RectTransform m = map_events.GetChild(i + 1) as RectTransform;
-                        m.gameObject.SetActive(true);
-                        m.eulerAngles = new Vector3(0, 0, 0);
+                        RectTransform event_marker = map_events.GetChild(i + 1) as RectTransform;
+                        event_marker.gameObject.SetActive(true);
+                        event_marker.eulerAngles = new Vector3(0, 0, 0);
                         far_events.GetChild(i + 1).gameObject.SetActive(false);
                     }
                     else
