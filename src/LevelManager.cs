@@ -25,10 +25,10 @@ public class LevelManager : MonoBehaviour {
 		if (player_exp >= max_exp) {
 
 			// Leftover exp carries into the next level, but at most one level is gained per call.
-			int ex = player_exp - max_exp;
+			int leftover_exp = player_exp - max_exp;
 			player_lever +=1;
 			max_exp = 500 + player_lever*300;
-			player_exp = ex;
+			player_exp = leftover_exp;
 			ObscuredPrefs.SetInt ("PlayerLevel",player_lever);
 			ObscuredPrefs.SetInt ("PlayerExp",player_exp);
 			LevelReachedCallback ();
