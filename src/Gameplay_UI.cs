@@ -547,22 +547,22 @@ public class Gameplay_UI : MonoBehaviour
 
     void SpawnBot(Transform spawn,Transform path, int index)
     {
-        int bot = Random.Range(0, cars.Length);
-        Car bots = ((GameObject)Instantiate(Resources.Load("Cars/" + cars[bot]
+        int car_index = Random.Range(0, cars.Length);
+        Car bot = ((GameObject)Instantiate(Resources.Load("Cars/" + cars[car_index]
             ), spawn.position, spawn.rotation)).GetComponent<Car>();
-        bots.AI = true;
-        bots.tag = "Bot";
-        bots.aggressive_factor = Random.Range(0.2f, 0.5f);
-        bots.WaitMode = true;
+        bot.AI = true;
+        bot.tag = "Bot";
+        bot.aggressive_factor = Random.Range(0.2f, 0.5f);
+        bot.WaitMode = true;
         // Bot power is the player's SHP + THP times 0.96 to 1.15. For example, 300 + 100 gives 384
         // to 460.
-        bots.SHP = (int)((car.SHP + car.THP) * Random.Range(0.96f, 1.15f));
+        bot.SHP = (int)((car.SHP + car.THP) * Random.Range(0.96f, 1.15f));
         if (path)
         { 
-            bots.ai_path = path;
+            bot.ai_path = path;
         }
         
-        this.bots [index] = bots.transform;
+        this.bots [index] = bot.transform;
     }
 
     void FixedUpdate()
@@ -771,8 +771,7 @@ public class Gameplay_UI : MonoBehaviour
         System.TimeSpan t = System.TimeSpan.FromSeconds(val);
         // The third field is milliseconds. D2 is a minimum width, so values up to 999 show three
         // digits.
-        string time = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds);
-        return time;
+        return string.Format("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds);
     }
 
     public void Players()
@@ -895,9 +894,9 @@ public class Gameplay_UI : MonoBehaviour
                 {
                     if (BigMapMode || Vector3.Distance(car.transform.position, events[i].transform.position) < far_distance)
                     {
-                        RectTransform m = map_events.GetChild(i + 1) as RectTransform;
-                        m.gameObject.SetActive(true);
-                        m.eulerAngles = new Vector3(0, 0, 0);
+                        RectTransform event_marker = map_events.GetChild(i + 1) as RectTransform;
+                        event_marker.gameObject.SetActive(true);
+                        event_marker.eulerAngles = new Vector3(0, 0, 0);
                         far_events.GetChild(i + 1).gameObject.SetActive(false);
                     }
                     else

@@ -67,8 +67,7 @@ namespace UI
 		private void MoveMap(bool toggle)
 		{
 			var parent = toggle ? bigmapParent : minimapParent;
-			var newParent = parent;
-			mapRectTransform.SetParent(newParent);
+			mapRectTransform.SetParent(parent);
 			// With zero anchoredPosition and sizeDelta, the map sits at its anchors in the new
 			// parent and fills exactly the area they span.
 			mapRectTransform.anchoredPosition = new Vector2(0, 0);
@@ -109,13 +108,13 @@ namespace UI
 					// doesn't jump.
 					if (throwOff)
 					{
-						prevTouchDistance = (float)newTouchDistance;
+						prevTouchDistance = newTouchDistance;
 						prevVector = newVector;
 						throwOff = false;
 						continue;
 					}
                     
-					var deltaDistance = (float)newTouchDistance - prevTouchDistance;
+					var deltaDistance = newTouchDistance - prevTouchDistance;
 					// The sign of the cross product's z gives the direction of the twist, and
 					// Vector2.Angle gives its size in degrees, from 0 to 180.
 					var deltaAngle = Mathf.Sign(Vector3.Cross(newVector, prevVector).z) * Vector2.Angle(prevVector, newVector);
@@ -133,7 +132,7 @@ namespace UI
 						var resultScale = new Vector3(targetScale, targetScale, targetScale);
 						mapRectTransform.localScale = resultScale;
 					}
-					prevTouchDistance = (float)newTouchDistance;
+					prevTouchDistance = newTouchDistance;
 					prevVector = newVector;
 				}
 				else
