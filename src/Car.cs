@@ -357,15 +357,15 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
             Model.gameObject.SetActive(true);
             // Mod wheel offsets are clamped to ±1 each, so a bad entry cannot move a wheel more
             // than one unit.
-            float b = Mathf.Clamp(mod_manager.car_info[mod_index].frontZ, -1, 1), c = Mathf.Clamp(mod_manager.car_info[mod_index].rearZ, -1, 1);
-            float d = Mathf.Clamp(mod_manager.car_info[mod_index].frontbase, -1, 1), f = Mathf.Clamp(mod_manager.car_info[mod_index].rearbase, -1, 1);
-            float g = Mathf.Clamp(mod_manager.car_info[mod_index].frontY, -1, 1), h = Mathf.Clamp(mod_manager.car_info[mod_index].rearY, -1, 1);
+            float front_z = Mathf.Clamp(mod_manager.car_info[mod_index].frontZ, -1, 1), rear_z = Mathf.Clamp(mod_manager.car_info[mod_index].rearZ, -1, 1);
+            float front_base = Mathf.Clamp(mod_manager.car_info[mod_index].frontbase, -1, 1), rear_base = Mathf.Clamp(mod_manager.car_info[mod_index].rearbase, -1, 1);
+            float front_y = Mathf.Clamp(mod_manager.car_info[mod_index].frontY, -1, 1), rear_y = Mathf.Clamp(mod_manager.car_info[mod_index].rearY, -1, 1);
             // The left wheels get negated track width so the front and rear tracks widen
             // symmetrically.
-            FL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-d, g, b);
-            FR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(d, g, b);
-            RL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-f, h, c);
-            RR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(f, h, c);
+            FL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-front_base, front_y, front_z);
+            FR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(front_base, front_y, front_z);
+            RL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-rear_base, rear_y, rear_z);
+            RR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(rear_base, rear_y, rear_z);
             string[] my_parts = mod_manager.car_info[mod_index].parts;
             customize_parts = new Transform[my_parts.Length];
             // Parts are matched by child name. A name with no match leaves its slot null, which
