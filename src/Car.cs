@@ -490,7 +490,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     public void SetPower()
     {
         THP = ObscuredPrefs.GetInt(gameObject.name + "PowerIncrease");
-        MaxRPM = StockRPM + (int)System.Math.Min(Mathf.Clamp(THP * 5, 0, 2000), 2000);
+        MaxRPM = StockRPM + System.Math.Min(Mathf.Clamp(THP * 5, 0, 2000), 2000);
         NOS_Power = ObscuredPrefs.GetInt(gameObject.name + "NOS_Power");
         NOS_Amount = 3;
         // Nitrous counts as installed only when the saved nitrous power is above zero.
