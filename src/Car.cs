@@ -557,15 +557,15 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     /// </summary>
     public void LoadVinyls()
     {
-        int e = 0;
+        int vinyl_count = 0;
         for (int i = 0; i < 100; i++)
-            if (ObscuredPrefs.GetString(gameObject.name + "VinylCategory" + i).Length > 0) e++;
+            if (ObscuredPrefs.GetString(gameObject.name + "VinylCategory" + i).Length > 0) vinyl_count++;
 
-        if(e > 0)
+        if(vinyl_count > 0)
         {
             livery_canvas.gameObject.SetActive(true);
             livery_cam.gameObject.SetActive(true);
-            vinyls_data = new vinyl_data[e];
+            vinyls_data = new vinyl_data[vinyl_count];
             int n = 0;
             for (int i = 0; i < 100; i++)
             {
@@ -812,18 +812,18 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     /// </summary>
     public void SetAllParts()
     {
-        part_index[] k = new part_index[customize_parts.Length];
+        part_index[] body_parts = new part_index[customize_parts.Length];
         for (int i = 0; i < customize_parts.Length; i++)
             if (customize_parts[i])
             {
                 string part_name = customize_parts[i].name;
                 int index = ObscuredPrefs.GetInt(gameObject.name + customize_parts[i].name);
                 SetPart(part_name, index);
-                k[i] = new part_index();
-                k[i].part_name = part_name;
-                k[i].index = index;
+                body_parts[i] = new part_index();
+                body_parts[i].part_name = part_name;
+                body_parts[i].index = index;
             }
-        carData.body_parts = k;
+        carData.body_parts = body_parts;
     }
 
     /// <summary>
