@@ -1563,13 +1563,13 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                 // localEulerAngles.y runs 0–360 relative to the car. 0–90 is
                                 // ahead-right and steers right in proportion; 270–360 is
                                 // ahead-left. The 90–270 range means the target is behind:
-                                // steering is reversed and frGround marks that the car must back
+                                // steering is reversed and must_back_up marks that the car must back
                                 // up. For example, 45 degrees gives 0.5, doubled below to 1.
                                 float angle_1 = (ai_driver.localEulerAngles.y);
                                 ThrottleValue = 1;
                                 BrakeValue = 0;
                                 EBrakeValue = 0;
-                                bool frGround = false;
+                                bool must_back_up = false;
                                 if (angle_1 > 180)
                                 {
                                     if (angle_1 > 270)
@@ -1578,14 +1578,14 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     {
                                         SteerValue = (1f * ((angle_1 - 180) / 90));
                                         SteerValue = -SteerValue;
-                                        frGround = true;
+                                        must_back_up = true;
                                     }
                                 }
                                 else if (angle_1 > 90)
                                 {
                                     SteerValue = -1f * ((90 - angle_1) / 90);
                                     SteerValue = -SteerValue;
-                                    frGround = true;
+                                    must_back_up = true;
                                 }
                                 else
                                     SteerValue = 1f * ((angle_1 - 0) / 90);
@@ -1611,7 +1611,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     foreach (RaycastHit r in hits_r)
                                         if (!r.collider.GetComponent<Rigidbody>())
                                         {
-                                            frGround = true;
+                                            must_back_up = true;
                                             turn_timer = 1;
                                         }
 
@@ -1620,10 +1620,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     foreach (RaycastHit r in hits_l)
                                         if (!r.collider.GetComponent<Rigidbody>())
                                         {
-                                            frGround = true;
+                                            must_back_up = true;
                                             turn_timer = 1;
                                         }
-                                    if (frGround)
+                                    if (must_back_up)
                                     {
                                         SteerValue = -SteerValue;
                                         ThrottleValue = 0;
