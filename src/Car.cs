@@ -1657,11 +1657,11 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     // no other live car exists, target_selected stops further
                                     // searching.
                                     Car[] cars = FindObjectsOfType<Car>();
-                                    int my_cars_count = 0;
+                                    int other_cars_count = 0;
                                     for (int i = 0; i < cars.Length; i++)
                                         if (cars[i].transform != transform && !cars[i].dead)
-                                            my_cars_count++;
-                                    if (my_cars_count > 0)
+                                            other_cars_count++;
+                                    if (other_cars_count > 0)
                                     {
                                         target_enemy = cars[Random.Range(0, cars.Length)].transform;
                                         if (target_enemy == transform)
