@@ -800,10 +800,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
 
     public void SetBodyOcclusion(float intensity)
     {
-        for (int ia = 0; ia < body_meshes.Count; ia++)
-            for (int j = 0; j < body_meshes[ia].materials.Length; j++)
-                if (body_meshes[ia].materials[j].name.Contains("Body"))
-                    body_meshes[ia].materials[j].SetFloat("_OcclusionStrength", intensity);
+        for (int i = 0; i < body_meshes.Count; i++)
+            for (int j = 0; j < body_meshes[i].materials.Length; j++)
+                if (body_meshes[i].materials[j].name.Contains("Body"))
+                    body_meshes[i].materials[j].SetFloat("_OcclusionStrength", intensity);
     }
 
     /// <summary>
