@@ -357,15 +357,15 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
             Model.gameObject.SetActive(true);
             // Mod wheel offsets are clamped to ±1 each, so a bad entry cannot move a wheel more
             // than one unit.
-            float b = Mathf.Clamp(mod_manager.car_info[mod_index].frontZ, -1, 1), c = Mathf.Clamp(mod_manager.car_info[mod_index].rearZ, -1, 1);
-            float d = Mathf.Clamp(mod_manager.car_info[mod_index].frontbase, -1, 1), f = Mathf.Clamp(mod_manager.car_info[mod_index].rearbase, -1, 1);
-            float g = Mathf.Clamp(mod_manager.car_info[mod_index].frontY, -1, 1), h = Mathf.Clamp(mod_manager.car_info[mod_index].rearY, -1, 1);
+            float front_z = Mathf.Clamp(mod_manager.car_info[mod_index].frontZ, -1, 1), rear_z = Mathf.Clamp(mod_manager.car_info[mod_index].rearZ, -1, 1);
+            float front_base = Mathf.Clamp(mod_manager.car_info[mod_index].frontbase, -1, 1), rear_base = Mathf.Clamp(mod_manager.car_info[mod_index].rearbase, -1, 1);
+            float front_y = Mathf.Clamp(mod_manager.car_info[mod_index].frontY, -1, 1), rear_y = Mathf.Clamp(mod_manager.car_info[mod_index].rearY, -1, 1);
             // The left wheels get negated track width so the front and rear tracks widen
             // symmetrically.
-            FL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-d, g, b);
-            FR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(d, g, b);
-            RL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-f, h, c);
-            RR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(f, h, c);
+            FL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-front_base, front_y, front_z);
+            FR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(front_base, front_y, front_z);
+            RL.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(-rear_base, rear_y, rear_z);
+            RR.transform.parent.GetComponent<Wheel>().default_pos += new Vector3(rear_base, rear_y, rear_z);
             string[] my_parts = mod_manager.car_info[mod_index].parts;
             customize_parts = new Transform[my_parts.Length];
             // Parts are matched by child name. A name with no match leaves its slot null, which
@@ -490,7 +490,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     public void SetPower()
     {
         THP = ObscuredPrefs.GetInt(gameObject.name + "PowerIncrease");
-        MaxRPM = StockRPM + (int)System.Math.Min(Mathf.Clamp(THP * 5, 0, 2000), 2000);
+        MaxRPM = StockRPM + System.Math.Min(Mathf.Clamp(THP * 5, 0, 2000), 2000);
         NOS_Power = ObscuredPrefs.GetInt(gameObject.name + "NOS_Power");
         NOS_Amount = 3;
         // Nitrous counts as installed only when the saved nitrous power is above zero.
@@ -557,15 +557,15 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     /// </summary>
     public void LoadVinyls()
     {
-        int e = 0;
+        int vinyl_count = 0;
         for (int i = 0; i < 100; i++)
-            if (ObscuredPrefs.GetString(gameObject.name + "VinylCategory" + i).Length > 0) e++;
+            if (ObscuredPrefs.GetString(gameObject.name + "VinylCategory" + i).Length > 0) vinyl_count++;
 
-        if(e > 0)
+        if(vinyl_count > 0)
         {
             livery_canvas.gameObject.SetActive(true);
             livery_cam.gameObject.SetActive(true);
-            vinyls_data = new vinyl_data[e];
+            vinyls_data = new vinyl_data[vinyl_count];
             int n = 0;
             for (int i = 0; i < 100; i++)
             {
@@ -800,10 +800,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
 
     public void SetBodyOcclusion(float intensity)
     {
-        for (int ia = 0; ia < body_meshes.Count; ia++)
-            for (int j = 0; j < body_meshes[ia].materials.Length; j++)
-                if (body_meshes[ia].materials[j].name.Contains("Body"))
-                    body_meshes[ia].materials[j].SetFloat("_OcclusionStrength", intensity);
+        for (int i = 0; i < body_meshes.Count; i++)
+            for (int j = 0; j < body_meshes[i].materials.Length; j++)
+                if (body_meshes[i].materials[j].name.Contains("Body"))
+                    body_meshes[i].materials[j].SetFloat("_OcclusionStrength", intensity);
     }
 
     /// <summary>
@@ -812,18 +812,18 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
     /// </summary>
     public void SetAllParts()
     {
-        part_index[] k = new part_index[customize_parts.Length];
+        part_index[] body_parts = new part_index[customize_parts.Length];
         for (int i = 0; i < customize_parts.Length; i++)
             if (customize_parts[i])
             {
                 string part_name = customize_parts[i].name;
                 int index = ObscuredPrefs.GetInt(gameObject.name + customize_parts[i].name);
                 SetPart(part_name, index);
-                k[i] = new part_index();
-                k[i].part_name = part_name;
-                k[i].index = index;
+                body_parts[i] = new part_index();
+                body_parts[i].part_name = part_name;
+                body_parts[i].index = index;
             }
-        carData.body_parts = k;
+        carData.body_parts = body_parts;
     }
 
     /// <summary>
@@ -1563,13 +1563,13 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                 // localEulerAngles.y runs 0–360 relative to the car. 0–90 is
                                 // ahead-right and steers right in proportion; 270–360 is
                                 // ahead-left. The 90–270 range means the target is behind:
-                                // steering is reversed and frGround marks that the car must back
+                                // steering is reversed and must_back_up marks that the car must back
                                 // up. For example, 45 degrees gives 0.5, doubled below to 1.
                                 float angle_1 = (ai_driver.localEulerAngles.y);
                                 ThrottleValue = 1;
                                 BrakeValue = 0;
                                 EBrakeValue = 0;
-                                bool frGround = false;
+                                bool must_back_up = false;
                                 if (angle_1 > 180)
                                 {
                                     if (angle_1 > 270)
@@ -1578,14 +1578,14 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     {
                                         SteerValue = (1f * ((angle_1 - 180) / 90));
                                         SteerValue = -SteerValue;
-                                        frGround = true;
+                                        must_back_up = true;
                                     }
                                 }
                                 else if (angle_1 > 90)
                                 {
                                     SteerValue = -1f * ((90 - angle_1) / 90);
                                     SteerValue = -SteerValue;
-                                    frGround = true;
+                                    must_back_up = true;
                                 }
                                 else
                                     SteerValue = 1f * ((angle_1 - 0) / 90);
@@ -1611,7 +1611,7 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     foreach (RaycastHit r in hits_r)
                                         if (!r.collider.GetComponent<Rigidbody>())
                                         {
-                                            frGround = true;
+                                            must_back_up = true;
                                             turn_timer = 1;
                                         }
 
@@ -1620,10 +1620,10 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     foreach (RaycastHit r in hits_l)
                                         if (!r.collider.GetComponent<Rigidbody>())
                                         {
-                                            frGround = true;
+                                            must_back_up = true;
                                             turn_timer = 1;
                                         }
-                                    if (frGround)
+                                    if (must_back_up)
                                     {
                                         SteerValue = -SteerValue;
                                         ThrottleValue = 0;
@@ -1657,11 +1657,11 @@ public class Car : MonoBehaviourPunCallbacks, IPunObservable
                                     // no other live car exists, target_selected stops further
                                     // searching.
                                     Car[] cars = FindObjectsOfType<Car>();
-                                    int my_cars_count = 0;
+                                    int other_cars_count = 0;
                                     for (int i = 0; i < cars.Length; i++)
                                         if (cars[i].transform != transform && !cars[i].dead)
-                                            my_cars_count++;
-                                    if (my_cars_count > 0)
+                                            other_cars_count++;
+                                    if (other_cars_count > 0)
                                     {
                                         target_enemy = cars[Random.Range(0, cars.Length)].transform;
                                         if (target_enemy == transform)
