@@ -450,6 +450,11 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
+        public static void InitState(int seed)
+        {
+            rng = new System.Random(seed);
+        }
+
         // In [0, 1], both ends included.
         public static float value => (float)(rng.Next() / (double)(int.MaxValue - 1));
 

@@ -24,6 +24,9 @@ namespace Tests
             Assets.Levels.LevelIsOnNow = false;
             Assets.Levels.PlayerWonCurrentLevel = false;
             EngineLoop.Reset();
+            UnityEngine.Random.InitState(1);
+            // A new game session: a fresh traffic events asset, with no listener of an earlier test's city on it.
+            UnityEngine.Object.Destroy(Assets.PathSystemEvents);
             PlayerPrefs.FilePath = prefsFile;
             Scenes.Register();
         }
