@@ -392,8 +392,6 @@ namespace Tests
             finally
             {
                 second.TimeInSeconds = seconds;
-                Assets.Levels.LevelIsOnNow = false;
-                Assets.Levels.PlayerWonCurrentLevel = false;
             }
         }
     }
